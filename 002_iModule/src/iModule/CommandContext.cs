@@ -1,0 +1,9 @@
+namespace IModule
+{
+    /// <summary>
+    /// Description of CommandContext.
+    /// </summary>
+    public interface CommandContext
+    {
+    }
+}

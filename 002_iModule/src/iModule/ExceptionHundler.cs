@@ -1,0 +1,12 @@
+namespace IModule
+{
+	/// <summary>
+	/// Description of ExceptionHundler.
+	/// </summary>
+	public enum ExceptionType : int
+	{
+		Connect = 0,
+		File = 1,
+		Other = 2,
+	}
+}

@@ -1,0 +1,4 @@
+namespace IModule.JobCommandEvents
+{
+    public delegate void JobCommandResumedEventHandler(object sender, JobCommandResumedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace IModule.JobCommandEvents
+{
+    public delegate void JobCommandSerializedEventHandler(object sender, JobCommandSerializedEventArgs e);
+}

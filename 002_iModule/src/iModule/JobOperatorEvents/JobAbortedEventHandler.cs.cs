@@ -1,0 +1,4 @@
+namespace IModule.JobOperatorEvents
+{
+    public delegate void JobAbortedEventHandler(object sender, JobAbortedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace IModule.JobOperatorEvents
+{
+    public delegate void JobDoneEventHandler(object sender, JobDoneEventArgs e);
+}

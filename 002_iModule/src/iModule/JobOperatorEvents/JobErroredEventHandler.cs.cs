@@ -1,0 +1,4 @@
+namespace IModule.JobOperatorEvents
+{
+    public delegate void JobErroredEventHandler(object sender, JobErroredEventArgs e);
+}

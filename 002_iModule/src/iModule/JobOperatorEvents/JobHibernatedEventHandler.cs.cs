@@ -1,0 +1,4 @@
+namespace IModule.JobOperatorEvents
+{
+    public delegate void JobHibernatedEventHandler(object sender, JobHibernatedEventArgs e);
+}

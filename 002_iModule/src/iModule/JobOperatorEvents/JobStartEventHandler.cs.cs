@@ -1,0 +1,4 @@
+namespace IModule.JobOperatorEvents
+{
+    public delegate void JobStartEventHandler(object sender, JobStartEventArgs e);
+}

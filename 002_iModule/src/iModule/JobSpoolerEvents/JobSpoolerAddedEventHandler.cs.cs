@@ -1,0 +1,4 @@
+namespace IModule.JobSpoolerEvents
+{
+    public delegate void JobSpoolerAddedEventHandler(object sender, JobSpoolerAddedEventArgs e);
+}

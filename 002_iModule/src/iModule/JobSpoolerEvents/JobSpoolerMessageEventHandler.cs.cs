@@ -1,0 +1,4 @@
+namespace IModule.JobSpoolerEvents
+{
+    public delegate void JobSpoolerMessageEventHandler(object sender, JobSpoolerMessageEventArgs e);
+}

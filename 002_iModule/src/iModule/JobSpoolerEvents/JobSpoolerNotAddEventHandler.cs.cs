@@ -1,0 +1,4 @@
+namespace IModule.JobSpoolerEvents
+{
+    public delegate void JobSpoolerNotAddEventHandler(object sender, JobSpoolerNotAddEventArgs e);
+}

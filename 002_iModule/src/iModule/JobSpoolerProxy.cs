@@ -1,0 +1,11 @@
+using System.IO;
+namespace IModule
+{
+	/// <summary>
+	/// Description of JobQueueProxy.
+	/// </summary>
+	public interface JobSpoolerProxy
+	{
+		void AppendJob(Stream jobxml);
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace IModule
+{
+    public interface LicenseChecker
+    {
+        void check(Type t);
+    }
+}
