@@ -25,6 +25,10 @@ namespace IModule
             return true;
         }
     }
+    class EventLogSetting {
+        public bool allow;
+        public List<EventInfo> list = new List<EventInfo>();
+    }
     public static class LogControl
     {
         static string Level;

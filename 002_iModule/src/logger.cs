@@ -12,7 +12,7 @@ namespace IModule {
         private Dictionary<string, Dictionary<uint, MESSAGESCLASSEVENT>> messages = null;
 
         private EventMessage() {
-            messages = new Dictionary<string, Dictionary<uint, MESSAGESCLASSEVENT>>();
+            this.messages = new Dictionary<string, Dictionary<uint, MESSAGESCLASSEVENT>>();
 
             MESSAGES messages = Serializer<MESSAGES>.Deserialize(System.IO.Path.Combine(StaticStrings.ExecPath, messagefile));
 

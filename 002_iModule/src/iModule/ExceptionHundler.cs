@@ -8,5 +8,7 @@ namespace IModule
 		Connect = 0,
 		File = 1,
 		Other = 2,
+		Warning = 3,
+		WMIQueryError = 4,
 	}
 }

@@ -72,7 +72,9 @@ namespace IModule
             WAIT,
             ERROR,
             COMPLETE,
-            CANCEL
+            CANCEL,
+            Idle = WAIT,
+            Active = ACTIVE
         }
         #endregion
 

@@ -81,7 +81,7 @@ namespace IModule {
 		public const string file_job_finish		= "job_finish.xml";
 
 		public static string belnoria = "so-ten";
-		public static readonly string ExecPath = new FileInfo(Environment.CommandLine.Replace("\"", "")).DirectoryName;
+		public static readonly string ExecPath = new System.IO.FileInfo(Environment.CommandLine.Replace("\"", "")).DirectoryName;
 		public static string Attachment = "Attachment";
 		public static string Attachments = "Attachments";
 		public static string EventTerm = "EventTerm";
@@ -481,6 +481,94 @@ namespace IModule {
             set
             {
                 this.systemTimeField = value;
+            }
+        }
+    }
+
+
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true, Namespace = "http://schemas.microsoft.com/win/2004/08/events/event")]
+    public class EventSystemProvider
+    {
+
+        private string nameField;
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string Name
+        {
+            get
+            {
+                return this.nameField;
+            }
+            set
+            {
+                this.nameField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true, Namespace = "http://schemas.microsoft.com/win/2004/08/events/event")]
+    public class EventSystemEventID
+    {
+
+        private long qualifiersField;
+
+        private int valueField;
+
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public long Qualifiers
+        {
+            get
+            {
+                return this.qualifiersField;
+            }
+            set
+            {
+                this.qualifiersField = value;
+            }
+        }
+
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public int Value
+        {
+            get
+            {
+                return this.valueField;
+            }
+            set
+            {
+                this.valueField = value;
+            }
+        }
+    }
+
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType = true, Namespace = "http://schemas.microsoft.com/win/2004/08/events/event")]
+    public class EventEventData
+    {
+
+        private string[] dataField;
+
+        [System.Xml.Serialization.XmlElementAttribute("Data")]
+        public string[] Data
+        {
+            get
+            {
+                return this.dataField;
+            }
+            set
+            {
+                this.dataField = value;
             }
         }
     }

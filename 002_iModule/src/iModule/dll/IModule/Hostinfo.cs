@@ -10,6 +10,8 @@ namespace IModule {
 		HOST,GROUP
 	}
 	public enum WMINamespace {
-		CIMV2,Default
+		CIMV2,Default,
+		StdRegProv = Default,
+		cimv2_default = Default
 	}
 }

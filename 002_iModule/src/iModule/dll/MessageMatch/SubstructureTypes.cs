@@ -12,6 +12,27 @@ namespace IModule
     [System.Diagnostics.DebuggerStepThroughAttribute()]
 	[System.ComponentModel.DesignerCategoryAttribute("code")]
 	[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
+	[System.Xml.Serialization.XmlRootAttribute(Namespace="", IsNullable=false)]
+	public partial class BACKUPSTATUS {
+		
+		private BACKUPSTATUSHOST[] itemsField;
+		
+		[System.Xml.Serialization.XmlElementAttribute("HOST", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+		public BACKUPSTATUSHOST[] Items {
+			get {
+				return this.itemsField;
+			}
+			set {
+				this.itemsField = value;
+			}
+		}
+	}
+	
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.1")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+	[System.ComponentModel.DesignerCategoryAttribute("code")]
+	[System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
 	public partial class BACKUPSTATUSHOST {
 		
 		private string sTATUSField;

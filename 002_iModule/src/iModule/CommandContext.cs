@@ -1,9 +1,0 @@
-namespace IModule
-{
-    /// <summary>
-    /// Description of CommandContext.
-    /// </summary>
-    public interface CommandContext
-    {
-    }
-}
