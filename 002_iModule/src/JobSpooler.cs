@@ -82,19 +82,25 @@ namespace IModule
 			OnMessage(new JobSpoolerMessageEventArgs { Message = "実行開始", item = item });
 		}
 
+		/// <summary>ジョブをスプーラから出す</summary>
 		public void EndJob(JobQueueItem item)
-		{
-			if (item.Status == JobStatus.Active)
-				item.Status = JobStatus.Done;
-			OnMessage(new JobSpoolerMessageEventArgs { Message = "実行終了", item = item, IsHibernated = item.hibernate });
-		}
-
-		public void DeleteJob(JobQueueItem item)
 		{
 			lock (jobs)
 			{
 				jobs.Remove(item);
 			}
+			OnMessage(new JobSpoolerMessageEventArgs { Message = "実行終了", item = item });
+		}
+
+		/// <summary>終わったジョブの残したファイル（active/のフォルダ、待機ファイル）を消す</summary>
+		public void DeleteJob(JobQueueItem item)
+		{
+			string folder = Path.Combine(StaticStrings.ExecPath, StaticStrings.ActiveJob, item.GetJobFolderName());
+			if (Directory.Exists(folder))
+			{
+				Directory.Delete(folder, true);
+			}
+			DeleteWaitJobFile(item.waitFileName);
 		}
 
 		protected virtual void OnAdded(JobSpoolerAddedEventArgs e)

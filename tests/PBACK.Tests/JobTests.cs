@@ -130,8 +130,13 @@ namespace PBACK.Tests
                 spooler.DeleteWaitJobFile(a.waitFileName);
                 Assert.False(File.Exists(a.waitFileName));
                 spooler.EndJob(a);
-                spooler.DeleteJob(a);
                 Assert.Equal(new[] { b }, spooler.spool);
+
+                string left = Path.Combine(StaticStrings.ExecPath, StaticStrings.ActiveJob, b.GetJobFolderName());
+                Directory.CreateDirectory(Path.Combine(left, "1ext"));
+                spooler.DeleteJob(b);
+                Assert.False(Directory.Exists(left));
+                Assert.False(File.Exists(b.waitFileName));
             }
             finally
             {
