@@ -48,6 +48,13 @@ namespace PBACK.Tests
             }
         }
 
+        /// <summary>EventMessageが読むmessage.xml（004_Hostのもの）をExecPathに置く</summary>
+        public static void InstallMessages()
+        {
+            File.Copy(Path.Combine(Root, "004_Host", "message.xml"),
+                Path.Combine(IModule.StaticStrings.ExecPath, "message.xml"), true);
+        }
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "pback-test-" + Guid.NewGuid().ToString("N"));

@@ -2,6 +2,7 @@ using System;
 namespace belnoria.LV.Commands
 {
     using IModule;
+    using JobCommandEvents = IModule.JobCommandEvents;
     using belnoria.LV;
 
     public abstract class DefaultJobCommand : IModule.JobCommand

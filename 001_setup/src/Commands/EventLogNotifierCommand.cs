@@ -1,4 +1,5 @@
 using IModule;
+using JobCommandEvents = IModule.JobCommandEvents;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

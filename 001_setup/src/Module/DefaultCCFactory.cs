@@ -8,12 +8,14 @@ namespace belnoria.LV
 	/// </summary>
 	class DefaultCommandContextFactory : IModule.CommandContextFactory
 	{
-		public override IModule.CommandContext newCommandContext(IModule.CommandQueueItem detaildata, string standarddirectory, string workdirectory)
+		public IModule.CommandContext newCommandContext()
 		{
-			return new IModule.CommandContext(detaildata.variable, standarddirectory, workdirectory); 
+			return new IModule.CommandContext(); 
 		}
 
-		public override IModule.Serializer<IModule.CommandContext> newContextSerializer()
+		public string Name { get { return "DefaultCommandContextFactory"; } }
+
+		public IModule.Serializer<IModule.CommandContext> newContextSerializer()
 		{
 			return new IModule.Serializer<IModule.CommandContext>();
 		}

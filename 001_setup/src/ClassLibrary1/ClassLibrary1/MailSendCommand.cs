@@ -4,7 +4,7 @@ using IModule;
 
 namespace belnoria.LV.Commands {
 
-	public class MailSendCommand : belnoria.LV.DefaultJobCommand {
+	public class MailSendCommand : belnoria.LV.Commands.DefaultJobCommand {
 		public class State {
 			public DateTime timeFrom;
 			public DateTime timeTo;

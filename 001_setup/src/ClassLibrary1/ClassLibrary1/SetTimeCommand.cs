@@ -4,7 +4,7 @@ using IModule;
 
 namespace belnoria.LV.Commands {
 
-	public class SetTimeCommand : belnoria.LV.DefaultJobCommand {
+	public class SetTimeCommand : belnoria.LV.Commands.DefaultJobCommand {
 
 		public class State {
 			public int targetid;

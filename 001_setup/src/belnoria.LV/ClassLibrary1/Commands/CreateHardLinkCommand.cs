@@ -282,5 +282,8 @@ namespace belnoria.LV.Commands
 			}
 			base.OnRaiseEvent(new JobCommandResumedEventArgs());
 		}
+		public override void Roleback()
+		{
+		}
 	}
 }
