@@ -33,9 +33,12 @@ namespace IModule
                 EventLog.CreateEventSource(name, StaticStrings.belnoria);
 
                 EventLog el = new EventLog(StaticStrings.belnoria);
-                el.MaximumKilobytes = 512000;
+                try {
+                    el.MaximumKilobytes = 512000;
 
-                el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                    el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                }
+                catch (NotSupportedException) { } // Monoのイベントログにはサイズの設定がない
             }
 
             string msg = String.Format(format, args);
@@ -82,9 +85,12 @@ namespace IModule
 
 
                 EventLog el = new EventLog(StaticStrings.belnoria);
-                el.MaximumKilobytes = 512000;
+                try {
+                    el.MaximumKilobytes = 512000;
 
-                el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                    el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                }
+                catch (NotSupportedException) { } // Monoのイベントログにはサイズの設定がない
             }
 
             EventInstance ev = new EventInstance((long)EventId(level, eventId), NoCategory, (EventLogEntryType)level);

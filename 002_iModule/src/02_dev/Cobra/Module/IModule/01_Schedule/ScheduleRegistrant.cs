@@ -289,6 +289,7 @@ namespace IModule
                 System.Threading.Interlocked.Increment(ref jobid);
                 item.id = jobid;
                 item.familyId = jobid;
+                PutPrevTime(item, -1);
                 list.Add(item);
             }
             return list.ToArray();
@@ -307,9 +308,21 @@ namespace IModule
                 item2_1.context.Put("host", host);
                 item2_1.context.Put("TargetId", item2_1.targetid);
                 item2_1.context.Put("FamilyId", item2_1.familyId);
+                PutPrevTime(item2_1, item2_1.targetid);
                 return item2_1;
             }
             return null;
+        }
+
+        /// <summary>
+        /// 前回の実行日時：SetTimeCommandが記録したtime/{TemplateId}_{TargetId}.binの更新日時。記録がなければ最小値
+        /// </summary>
+        private static void PutPrevTime(JobQueueItem item, int targetid)
+        {
+            string record = System.IO.Path.Combine(StaticStrings.ExecPath, StaticStrings.folder_time,
+                string.Format("{0}_{1}.bin", item.templateid, targetid));
+            DateTime prev = System.IO.File.Exists(record) ? System.IO.File.GetLastWriteTime(record) : DateTime.MinValue;
+            item.context.Put(StaticStrings.PrevTime, prev.ToString());
         }
 
         public HostInfo GetHostInfo(int id)
