@@ -37,9 +37,9 @@ namespace IModule
 			{
 				HibernateJob.Remove(item.templateid, item.targetid, item.familyId);
 			}
-			else if (!HibernateJob.exist(item.targetid, item.templateid, item.familyId))
+			else if (item.id == item.familyId && !HibernateJob.exist(item.targetid, item.templateid, item.familyId))
 			{
-				// 別のファミリが再試行を待っている
+				// 別のファミリが再試行を待っている（すでに動いているファミリの子ジョブは受け付ける）
 				OnNotAdd(new JobSpoolerNotAddEventArgs { Message = "再試行待ちのジョブがあります", item = item });
 				return;
 			}

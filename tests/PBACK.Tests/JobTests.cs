@@ -151,13 +151,16 @@ namespace PBACK.Tests
             JobSpooler spooler = new JobSpooler(5);
             int notAdded = 0;
             spooler.NotAdd += (s, e) => notAdded++;
-            JobQueueItem retry = Job(9101, 9101, 2), fresh = Job(9102, 9102, 2);
+            JobQueueItem retry = Job(9101, 9101, 2), fresh = Job(9102, 9102, 2), child = Job(9104, 9103, 2);
             HibernateJob.Add(retry.targetid, retry.templateid, retry.familyId);
             try
             {
                 spooler.AppendJob(fresh);
                 Assert.Equal(1, notAdded);
-                Assert.Empty(spooler.spool);
+                // a family already running goes on adding its jobs
+                spooler.AppendJob(child);
+                Assert.Equal(new[] { child }, spooler.spool);
+                spooler.EndJob(child);
 
                 retry.hibernate = true;
                 spooler.AppendJob(retry);
@@ -170,6 +173,7 @@ namespace PBACK.Tests
             {
                 spooler.DeleteWaitJobFile(retry.waitFileName);
                 spooler.DeleteWaitJobFile(fresh.waitFileName);
+                spooler.DeleteWaitJobFile(child.waitFileName);
             }
         }
     }

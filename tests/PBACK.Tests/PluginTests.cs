@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using belnoria.LV.Commands;
 using IModule;
@@ -35,24 +36,32 @@ namespace PBACK.Tests
             Assert.Equal(1, context.Get2("a"));
         }
 
-        [Fact]
-        public void CommandIsRefusedWithoutALicence()
+        [Theory]
+        [InlineData("belnoria.LV.Commands.GetPrevDirectoryCommand")]
+        [InlineData("belnoria.LV.Commands.ExtractBackupTargetCommand")]
+        [InlineData("belnoria.LV.Commands.BackupShareCommand")]
+        public void CommandIsRefusedWithoutALicence(string className)
         {
             TestPaths.InstallMessages();
             string dir = TestPaths.TempDir();
             try
             {
+                // the context of a backup job's fragment (ListFileCommand.Fragment)
                 CommandContext context = new CommandContext();
                 context.Put("Repository", dir);
                 context.Put("host", new HostInfo(1, "pc01", "admin", ""));
                 context.Put("NowDate", "2026年12月10日");
-                GetPrevDirectoryCommand command = new GetPrevDirectoryCommand();
-                command.Initialize(dir, context);
+                context.Put("PrevDate", "2026年12月09日");
+                context.Put("FamilyId", 1);
+                context.Put("Result", new List<IModule.FileInfo> { new IModule.FileInfo { path = @"c:\a.txt" } });
+                JobCommand command = JobCommandFactoryBuilder.newJobCommandFactoryBuilder(Dll, "belnoria.LV.DefaultCommandFactoryBuilder")
+                    .newJobCommandFactory().newJobCommand(className, dir, context);
                 command.InitialState();
 
                 NoLicenseException e = Assert.Throws<NoLicenseException>(() => command.Proceed());
                 Assert.Equal("ライセンスファイルがありません。", e.Message.Trim());
-                Assert.False(context.Get("PrevDate", out _));
+                Assert.Single((List<IModule.FileInfo>)context.Get2("Result"));
+                Assert.False(context.Get("NotTarget", out _));
             }
             finally
             {

@@ -184,7 +184,7 @@ namespace belnoria.LV
             //リトライ2回目以降対策
             //稼動中NotConnect->最後にNotConnectアリ->消去
             if (status == PBACKStatusEnum.NotConnect && statuslist.Count > 0 && statuslist.Last().STATUS == (int)PBACKStatusEnum.Active &&
-                (statuslist.Count - 2 > 0 && statuslist[statuslist.Count - 2].STATUS == (int)PBACKStatusEnum.NotConnect)
+                (statuslist.Count - 2 >= 0 && statuslist[statuslist.Count - 2].STATUS == (int)PBACKStatusEnum.NotConnect)
                 )
             {
                 statuslist.RemoveAt(statuslist.Count - 1);

@@ -65,12 +65,15 @@ namespace belnoria.LV
                 {
                     IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)100,
                     item.familyId, null, item.name, item.templateid, item.targetid, null, null, null, null, null);
+                    BackupStatusOutput.Active((IModule.HostInfo)item.context.Get2("host"));
                 }
             }
             else
             {
                 IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)1002,
                 item.familyId, item.id, item.name, item.templateid, item.targetid, null, null, null, null, null);
+                if (item.name.StartsWith("バックアップ"))
+                    BackupStatusOutput.ReStart((IModule.HostInfo)item.context.Get2("host"));
             }
         }
         static void jobOperator_Aborted(object sender, IModule.JobOperatorEvents.JobAbortedEventArgs e)
@@ -100,6 +103,7 @@ namespace belnoria.LV
                     IModule.EventLevel el;
 
                     string strtmp = "";
+                    IModule.HostInfo host = (IModule.HostInfo)job.context.Get2("host");
                     if (fc.connected) 
                     {
                         strcnt = string.Format("ハードリンク数:{5} リスティング数:{0} \r\nバックアップ数:{1} ハードリンク数:{2} 既に存在していたファイル:{3} バックアップできないファイル:{4}", fc.listfile, fc.backup, fc.hardlink, fc.exist, fc.Unable, fc.prehardlink);
@@ -108,10 +112,12 @@ namespace belnoria.LV
                         if (fc.IsOK())
                         {
                             el = IModule.EventLevel.Info;
+                            BackupStatusOutput.NormalEnd(host);
                         }
                         else
                         {
                             el = IModule.EventLevel.Warning;
+                            BackupStatusOutput.Abend(host);
 
                             string xx;
                             if (BackupJobQueueItem.GetBackupFolder(job, out xx))
@@ -124,6 +130,7 @@ namespace belnoria.LV
                     {
                         el = IModule.EventLevel.Warning;
                         strcnt = "一度も接続できませんでした";
+                        BackupStatusOutput.NotConnect(host);
                     }
 
                     IModule.FileMediator.Instance.Remove(job.familyId);
@@ -153,6 +160,8 @@ namespace belnoria.LV
             IModule.JobQueueItem job = e.Item;
 
             IModule.MyConsole.WriteLine("op[{0}]: End job[{1}]", o.opId, job.id);
+            if (job.name.StartsWith("バックアップ"))
+                BackupStatusOutput.Retry((IModule.HostInfo)job.context.Get2("host"));
             spooler.EndJob(job);
             IModule.Logger.Write(sender, IModule.EventLevel.Warning, (uint)1020, job.familyId, job.id, job.name, job.templateid, job.targetid, null, null, IModule.EventMessage.GetMessage(1020, job), null, null); 
             o.Status = IModule.JobOperator.STATUSCODE.Idle;
@@ -186,6 +195,7 @@ namespace belnoria.LV
                     IModule.EventLevel el;
 
                     string strtmp = "";
+                    IModule.HostInfo host = (IModule.HostInfo)job.context.Get2("host");
                     if (fc.connected) 
                     {
                         strcnt = string.Format("ハードリンク数:{5} リスティング数:{0} \r\nバックアップ数:{1} ハードリンク数:{2} 既に存在していたファイル:{3} バックアップできないファイル:{4}", fc.listfile, fc.backup, fc.hardlink, fc.exist, fc.Unable, fc.prehardlink);
@@ -194,10 +204,12 @@ namespace belnoria.LV
                         if (fc.IsOK())
                         {
                             el = IModule.EventLevel.Info;
+                            BackupStatusOutput.NormalEnd(host);
                         }
                         else
                         {
                             el = IModule.EventLevel.Warning;
+                            BackupStatusOutput.Abend(host);
 
                             string xx;
                             if (BackupJobQueueItem.GetBackupFolder(job, out xx))
@@ -210,6 +222,7 @@ namespace belnoria.LV
                     {
                         el = IModule.EventLevel.Warning;
                         strcnt = "一度も接続できませんでした";
+                        BackupStatusOutput.NotConnect(host);
                     }
 
                     IModule.FileMediator.Instance.Remove(job.familyId);
