@@ -115,7 +115,7 @@ namespace belnoria.LV.Commands
 			try
 			{
 				System.IO.FileInfo copied = new System.IO.FileInfo(destination);
-				if (copied.Exists && copied.Length == file.filesize && file.modified <= copied.LastWriteTime)
+				if (ExtractBackupTargetCommand.Unchanged(copied, file))
 				{
 					this.state.existCount += 1uL;
 					return;

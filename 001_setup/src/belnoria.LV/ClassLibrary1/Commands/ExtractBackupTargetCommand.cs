@@ -70,9 +70,7 @@ namespace belnoria.LV.Commands
 			{
 				foreach (FileInfo file in this.state.files)
 				{
-					// 前回のコピーはコピー元の更新日時を持つ
-					System.IO.FileInfo prev = new System.IO.FileInfo(Path.Combine(this.state.yesterday, file.path.Replace(":", "")));
-					if (prev.Exists && prev.Length == file.filesize && file.modified <= prev.LastWriteTime)
+					if (Unchanged(new System.IO.FileInfo(Path.Combine(this.state.yesterday, file.path.Replace(":", ""))), file))
 					{
 						notTarget.Add(file);
 					}
@@ -89,6 +87,13 @@ namespace belnoria.LV.Commands
 			base.Context.Put("Result", target);
 			base.Context.Put("NotTarget", notTarget);
 			base.OnRaiseEvent(new JobCommandDoneEventArgs());
+		}
+		/// <summary>
+		/// コピーが対象PCのファイルから変わっていなければtrue（コピーはコピー元の更新日時を持つ）
+		/// </summary>
+		internal static bool Unchanged(System.IO.FileInfo copy, FileInfo file)
+		{
+			return copy.Exists && copy.Length == file.filesize && file.modified <= copy.LastWriteTime;
 		}
 		public override void Resume()
 		{
