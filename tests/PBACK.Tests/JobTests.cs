@@ -178,6 +178,49 @@ namespace PBACK.Tests
         }
     }
 
+    public class JobOperatorTests
+    {
+        [Fact]
+        public void RefusedJobIsSavedInHibForItsRetryWhenHibIsMissing()
+        {
+            TestPaths.InstallMessages();
+            string hib = Path.Combine(StaticStrings.ExecPath, StaticStrings.folder_hib);
+            if (Directory.Exists(hib))
+                Directory.Delete(hib, true);
+            string repository = TestPaths.TempDir();
+            JobQueueItem job = new JobQueueItem(9201);
+            job.familyId = 9201;
+            job.targetid = 3;
+            job.templateid = 901;
+            job.context.Put("Repository", repository);
+            job.context.Put("host", new HostInfo(3, "pc01", "admin", ""));
+            job.context.Put("NowDate", "2026年12月10日");
+            job.AddCommand(new CommandQueueItem("prev", "belnoria.LV.Commands.GetPrevDirectoryCommand", "prev"));
+            UNITTEMPLATEEXCEPTIONCATCH retry = new UNITTEMPLATEEXCEPTIONCATCH();
+            retry.HIBERNATE = new[] { new UNITTEMPLATEEXCEPTIONCATCHHIBERNATE { wakeup = "00:01:00" } };
+            job.catches.Add("default", retry.Create());
+
+            JobOperator op = new JobOperator(1, AppDomain.CurrentDomain.BaseDirectory, new JobSpooler(5));
+            bool hibernated = false;
+            op.Hibernated += (s, e) => hibernated = true;
+            try
+            {
+                op.Do(job);
+                Assert.True(hibernated);
+                HibernateJob saved = HibernateJob.Load(Path.Combine(hib, "9201_9201hid.xml"));
+                Assert.Equal(9201, JobQueueItem.Load(saved.jobxml).id);
+                Assert.False(HibernateJob.exist(3, 901, 9202));
+            }
+            finally
+            {
+                HibernateJob.Remove(901, 3, 9201);
+                if (Directory.Exists(hib))
+                    Directory.Delete(hib, true);
+                Directory.Delete(repository, true);
+            }
+        }
+    }
+
     public class MediatorTests
     {
         [Fact]

@@ -34,6 +34,10 @@ namespace PBACK.Tests
             CommandContext context = factory.newCommandContext();
             context.Put("a", 1);
             Assert.Equal(1, context.Get2("a"));
+            // a value without a name is kept under "commandname", the latest one wins
+            context.Put2("first");
+            context.Put2("second");
+            Assert.Equal("second", context.Get2("commandname"));
         }
 
         [Theory]

@@ -22,6 +22,14 @@ namespace PBACK.Tests
         }
 
         [Fact]
+        public void LatestTimeOfAnHourWithAnyMinuteIsFoundBackwards()
+        {
+            ScheduleTime t = new ScheduleTime(-1, -1, -1, -1, 10, -1);
+            Assert.True(t.isTrue2(new DateTime(2026, 12, 10, 10, 30, 0), new DateTime(2026, 12, 10, 11, 10, 0)));
+            Assert.Equal(new DateTime(2026, 12, 10, 10, 59, 0), t.generatedTime);
+        }
+
+        [Fact]
         public void OneShotTimeIsDueOnceItHasPassed()
         {
             ScheduleTime t = new ScheduleTime(2026, 12, 10, -1, 9, 0);

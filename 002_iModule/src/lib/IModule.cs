@@ -261,11 +261,15 @@ namespace IModule
                                             {
                                                 try
                                                 {
-                                                    Directory.Move(currentJobDirectory, sav);
+                                                    // 移動が済んでいれば残りの書き込みだけをやり直す
+                                                    Directory.CreateDirectory(Path.GetDirectoryName(sav));
+                                                    if (Directory.Exists(currentJobDirectory))
+                                                        Directory.Move(currentJobDirectory, sav);
                                                     hjob.jobxml = Path.Combine(sav, "job_progress.xml");
                                                     hjob.jobfolder = sav;
                                                     File.WriteAllText(Path.Combine(sav, "test.txt"), "test");
                                                     hjob.Save(sav + "hid.xml");
+                                                    hib = true;
                                                     break;
                                                 }
                                                 catch (Exception)
@@ -274,14 +278,17 @@ namespace IModule
                                                 }
                                             }
 
-                                            HibernateJob.Add(workjob.targetid, workjob.templateid, workjob.familyId);
+                                            // 保存できなかったジョブは再試行を待たずに中止する
+                                            if (hib)
+                                            {
+                                                HibernateJob.Add(workjob.targetid, workjob.templateid, workjob.familyId);
 
-                                            hib = true;
-                                            MyConsole.WriteLine("再スケジュール " + ts.ToString() + "後に実行");
-                                            Logger.Write(this, EventLevel.Notice, 1300,
-                                                jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
-                                                EventMessage.GetMessage(200, this), ts.ToString(),
-                                                null, null, null, null);
+                                                MyConsole.WriteLine("再スケジュール " + ts.ToString() + "後に実行");
+                                                Logger.Write(this, EventLevel.Notice, 1300,
+                                                    jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
+                                                    EventMessage.GetMessage(200, this), ts.ToString(),
+                                                    null, null, null, null);
+                                            }
                                         }
                                         else
                                         {

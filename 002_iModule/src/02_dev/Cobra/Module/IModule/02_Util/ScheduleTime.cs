@@ -228,6 +228,11 @@ namespace IModule
                     d = d.AddHours(diff);
                 else
                     d = d.AddDays(-1).AddHours(diff);
+                if (diff != 0)
+                {
+                    if (minute == -1) //分の指定がなければその時間の最後の分
+                        d = d.AddMinutes(59 - d.Minute);
+                }
 
                 if (d < time_from)
                     return false;

@@ -39,7 +39,7 @@ namespace IModule
         {
             if (name == null)
             {
-                this.command_param.Add("commandname", _param);
+                this.command_param["commandname"] = _param;
             }
             else
             {
