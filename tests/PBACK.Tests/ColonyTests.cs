@@ -95,6 +95,14 @@ namespace PBACK.Tests
             Assert.Equal("cGFzcw==", pc01.password);
             Assert.Null(hosts.newHostInfo(2));
             Assert.Equal(new[] { 1, 3 }, hosts.HostIdList().OrderBy(i => i));
+
+            // the host list that is printed keeps the administrator's password to itself
+            UNIT colony = Load();
+            foreach (UNIT unit in new[] { colony, colony.UNIT1[0] })
+                unit.USER[0].passwd = Crypt.encrypt("s3cret");
+            string printed = new HostManager(colony).ToString();
+            Assert.Contains("pc01, admin", printed);
+            Assert.DoesNotContain("s3cret", printed);
         }
 
         [Fact]

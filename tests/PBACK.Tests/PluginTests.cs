@@ -74,6 +74,33 @@ namespace PBACK.Tests
         }
     }
 
+    public class EventLogNotifierTests
+    {
+        [Fact]
+        public void EventsAreWrittenAgainAfterAFailedRead()
+        {
+            string dir = TestPaths.TempDir();
+            try
+            {
+                Event e = new Event();
+                e.System = new EventSystem { Provider = new EventSystemProvider { Name = "test" }, EventID = new EventSystemEventID(),
+                    TimeCreated = new EventSystemTimeCreated() };
+                e.EventData = new EventEventData { Data = new[] { "1" } };
+                EventLogNotifierCommand.Attachment a = new EventLogNotifierCommand.Attachment(dir, "t_");
+                a.Add(e);
+                // the reading failed: what was written goes, and the events are read again
+                a.Clear();
+                a.Add(e);
+                a.Close();
+                Assert.True(File.Exists(Assert.Single(a.GetFileList())));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+
     public class GetPrevDirectoryTests
     {
         static CommandContext Context(string repository, string ttl)

@@ -177,6 +177,13 @@ namespace belnoria.LV.Commands
 				}
 				filenum = 0;
 				attachlist.Clear();
+				// 読み直した分を書くファイルを開き直す
+				currentFilename = Path.Combine(filepath,string.Format("{0}{1}event.xml",filename_time,filenum++));
+				fs = new FileStream(currentFilename, FileMode.Create);
+				sw = new StreamWriter(fs);
+				sw.WriteLine("<?xml version=\"1.0\" encoding=\"utf-8\" standalone=\"yes\"?>");
+				sw.WriteLine("<Events>");
+				contents = false;
 			}
 			public List<string> GetFileList(){
 				return this.attachlist;

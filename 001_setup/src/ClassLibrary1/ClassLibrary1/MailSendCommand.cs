@@ -114,7 +114,7 @@ namespace belnoria.LV.Commands {
 							Suspend();
 						}
 					}else{
-						IModule.MailSend.Send(state.from, state.to, state.subject, null,
+						IModule.MailSend.Send(state.from, state.to, state.subject, state.attachment,
 						     "{0}\r\n期間: {1} - {2}", state.message, state.timeFrom, state.timeTo);
 					}
 				}catch (Exception ex)	{

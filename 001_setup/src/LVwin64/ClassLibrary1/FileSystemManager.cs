@@ -12,7 +12,7 @@ namespace belnoria.LV
         public static bool IsGotWriteAccessPermission(string path)
         {
             FileSystemAccessRule rule = GetCurrentAccessRule(path);
-            return ((null != rule) && ((rule.FileSystemRights &
+            return ((null != rule) && (rule.AccessControlType == AccessControlType.Allow) && ((rule.FileSystemRights &
                 FileSystemRights.Write) == FileSystemRights.Write));
         }
 
@@ -26,7 +26,11 @@ namespace belnoria.LV
             //指定したグループとプロセスの所有者または所持者が指定した SecurityIdentifier と等しかったら、セキュリティトークンのオブジェクトが属しているグループの列挙ビューを返します
             WindowsIdentity current = WindowsIdentity.GetCurrent();
             IEnumerable<IdentityReference> sids = (new SecurityIdentifier[] { current.User }).Concat(current.Groups);
-            return fsar.FirstOrDefault(rule => sids.Contains(rule.IdentityReference));
+            // 書き込みを拒否する規則があればそれ、なければ書き込みを許す規則（拒否が許可に優先する）
+            IEnumerable<FileSystemAccessRule> mine = fsar.Where(rule => sids.Contains(rule.IdentityReference));
+            return mine.FirstOrDefault(rule => (rule.AccessControlType == AccessControlType.Deny) && ((rule.FileSystemRights & FileSystemRights.Write) != 0))
+                ?? mine.FirstOrDefault(rule => (rule.FileSystemRights & FileSystemRights.Write) == FileSystemRights.Write)
+                ?? mine.FirstOrDefault();
         }
 
         public static void DeleteDirectory(string dir)

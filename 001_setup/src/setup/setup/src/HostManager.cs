@@ -80,7 +80,7 @@ namespace belnoria.LV {
 		public override string ToString(){
 			var str = new System.Text.StringBuilder();
 			foreach(KeyValuePair<int, HostInfo> kvp in hosts){
-				str.AppendFormat("{0}: {1}, {2}, {3}, {4}\r\n",kvp.Key,kvp.Value.id,kvp.Value.pc,kvp.Value.user,kvp.Value.DecryptPass);
+				str.AppendFormat("{0}: {1}, {2}, {3}\r\n",kvp.Key,kvp.Value.id,kvp.Value.pc,kvp.Value.user);
 			}
 			return str.ToString();
 		}
