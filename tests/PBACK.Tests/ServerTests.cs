@@ -52,6 +52,8 @@ namespace PBACK.Tests
                 string page = new WebClient { Encoding = System.Text.Encoding.UTF8 }.DownloadString(admin);
                 Assert.Matches("<td width=\"2%\">" + fid + "</td><td width=\"2%\">1</td><td width=\"2%\">0</td><td width=\"2%\">0</td>", page);
                 Assert.Contains("<td>ダミー</td><td>Active</td>", page);
+                WebException other = Assert.Throws<WebException>(() => new WebClient().DownloadString(admin.Replace("admin/", "other")));
+                Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)other.Response).StatusCode);
                 server.WaitFor(@"Abort job\[" + fid + @"\]\[" + fid + @"\]", 20);
 
                 // the event-log job is refused by the licence check and waits in hib/ until its time

@@ -142,6 +142,10 @@ namespace belnoria.LV.PBACKConsole
 				
 				this.SendResponse(context.Response, sb.ToString());
 			}
+			else {
+				context.Response.StatusCode = 404;
+				context.Response.Close();
+			}
 			
 			return true;
 
