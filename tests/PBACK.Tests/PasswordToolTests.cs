@@ -9,7 +9,7 @@ namespace PBACK.Tests
         [Fact]
         public void EncryptThenDecryptGivesTheTextBack()
         {
-            string exe = Path.Combine(TestPaths.Output("003_saSimpleLocalPassword"), "saSimpleLocalPassword.exe");
+            string exe = Path.Combine(TestPaths.Output("saSimpleLocalPassword"), "saSimpleLocalPassword.exe");
             string encrypted = TestPaths.RunMono(exe, "-Encrypt パスワード1");
             Assert.NotEqual("パスワード1", encrypted);
             Convert.FromBase64String(encrypted);

@@ -20,7 +20,7 @@ namespace PBACK.Tests
 
         public Server(string colony)
         {
-            foreach (string file in Directory.GetFiles(TestPaths.Output("004_Host")))
+            foreach (string file in Directory.GetFiles(TestPaths.Output("PBACKConsole")))
                 File.Copy(file, Path.Combine(Dir, Path.GetFileName(file)));
             File.WriteAllText(Path.Combine(Dir, "colony.xml"), colony);
         }

@@ -48,10 +48,10 @@ namespace PBACK.Tests
             }
         }
 
-        /// <summary>EventMessageが読むmessage.xml（004_Hostのもの）をExecPathに置く</summary>
+        /// <summary>EventMessageが読むmessage.xml（PBACKConsoleのもの）をExecPathに置く</summary>
         public static void InstallMessages()
         {
-            File.Copy(Path.Combine(Root, "004_Host", "message.xml"),
+            File.Copy(Path.Combine(Root, "PBACKConsole", "message.xml"),
                 Path.Combine(IModule.StaticStrings.ExecPath, "message.xml"), true);
         }
 
