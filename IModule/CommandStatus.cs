@@ -10,7 +10,6 @@ namespace IModule {
 	/// </summary>
 	public enum CommandStatus : int {
 		Wait = 0,
-		Ready = Wait,
 		Active = 1,
 		Done = 2,
 		Restore = 3,

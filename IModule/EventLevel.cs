@@ -12,12 +12,5 @@ namespace IModule
 		Error = 1,
 		Warning = 2,
 		Info = 4,
-		INFO = Info,
-		Information = Info,
-		Verbose = Info,
-		Notice = Warning,
-		WARN = Warning,
-		ERROR = Error,
-		Alert = Error,
 	}
 }

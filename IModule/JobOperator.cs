@@ -72,9 +72,7 @@ namespace IModule
             WAIT,
             ERROR,
             COMPLETE,
-            CANCEL,
-            Idle = WAIT,
-            Active = ACTIVE
+            CANCEL
         }
         #endregion
 
@@ -185,7 +183,7 @@ namespace IModule
                     comm.Initialize(Path.Combine(currentJobDirectory, c.directory), workjob.context);
                     try
                     {
-                        if (c.status == CommandStatus.Ready)
+                        if (c.status == CommandStatus.Wait)
                         {
                             Directory.CreateDirectory(Path.Combine(currentJobDirectory, c.directory));
                             comm.InitialState();
@@ -284,7 +282,7 @@ namespace IModule
                                                 HibernateJob.Add(workjob.targetid, workjob.templateid, workjob.familyId);
 
                                                 MyConsole.WriteLine("再スケジュール " + ts.ToString() + "後に実行");
-                                                Logger.Write(this, EventLevel.Notice, 1300,
+                                                Logger.Write(this, EventLevel.Warning, 1300,
                                                     jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
                                                     EventMessage.GetMessage(200, this), ts.ToString(),
                                                     null, null, null, null);
@@ -294,7 +292,7 @@ namespace IModule
                                         {
                                             hib = false;
                                             MyConsole.WriteLine("再スケジュールしない");
-                                            Logger.Write(this, EventLevel.Notice, 1300,
+                                            Logger.Write(this, EventLevel.Warning, 1300,
                                                 jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
                                                 EventMessage.GetMessage(210, this),
                                                 null, null, null, null);
@@ -333,7 +331,7 @@ namespace IModule
                         {
                             workjob.Status = JobStatus.Abort;
                             MyConsole.WriteLine2("op[" + opId + "]: エラー処理エラー ");
-                            Logger.Write(comm, EventLevel.Alert, 1330,
+                            Logger.Write(comm, EventLevel.Error, 1330,
                                 jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
                                 ex2.Message, ex2.StackTrace,
                                 null, null, null);

@@ -10,8 +10,6 @@ namespace IModule {
 		HOST,GROUP
 	}
 	public enum WMINamespace {
-		CIMV2,Default,
-		StdRegProv = Default,
-		cimv2_default = Default
+		CIMV2,Default
 	}
 }

@@ -37,10 +37,10 @@ namespace belnoria.LV
         {
             for (int i = 0; i < jobOperators.Length; i++)
             {
-                if (jobOperators[i].Status == IModule.JobOperator.STATUSCODE.Idle)
+                if (jobOperators[i].Status == IModule.JobOperator.STATUSCODE.WAIT)
                 {
 
-                    jobOperators[i].Status = IModule.JobOperator.STATUSCODE.Active;
+                    jobOperators[i].Status = IModule.JobOperator.STATUSCODE.ACTIVE;
                     spooler.JobActive(job);
 
                     IModule.MyConsole.WriteLine("op[{0}]: Active Job[{4}][{1}] target:{2} name:{3}", i, job.id, job.targetid, job.name, job.familyId);
@@ -151,7 +151,7 @@ namespace belnoria.LV
             spooler.DeleteJob(job);
 
 
-            o.Status = IModule.JobOperator.STATUSCODE.Idle;
+            o.Status = IModule.JobOperator.STATUSCODE.WAIT;
         }
 
         static void JobOperator_Hibanated(object sender, IModule.JobOperatorEvents.JobHibernatedEventArgs e)
@@ -164,7 +164,7 @@ namespace belnoria.LV
                 BackupStatusOutput.Retry((IModule.HostInfo)job.context.Get2("host"));
             spooler.EndJob(job);
             IModule.Logger.Write(sender, IModule.EventLevel.Warning, (uint)1020, job.familyId, job.id, job.name, job.templateid, job.targetid, null, null, IModule.EventMessage.GetMessage(1020, job), null, null); 
-            o.Status = IModule.JobOperator.STATUSCODE.Idle;
+            o.Status = IModule.JobOperator.STATUSCODE.WAIT;
         }
 
         static void jobOperator_Done(object sender, IModule.JobOperatorEvents.JobDoneEventArgs e)
@@ -236,7 +236,7 @@ namespace belnoria.LV
                 family.Remove(job.familyId);
             }
             spooler.EndJob(job);
-            o.Status = IModule.JobOperator.STATUSCODE.Idle;
+            o.Status = IModule.JobOperator.STATUSCODE.WAIT;
 
             /*
              * 最後に消す

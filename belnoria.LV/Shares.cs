@@ -60,14 +60,14 @@ namespace belnoria.LV
 							object[] args = new object[11];
 							args[5] = ex.Message;
 							args[7] = EventMessage.GetMessage(messageId, this);
-							Logger.Write(this, EventLevel.Information, 1000u, args);
+							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
 						catch (Exception ex2)
 						{
 							object[] args = new object[11];
 							args[5] = ex2.Message;
 							args[7] = EventMessage.GetMessage(110u, this);
-							Logger.Write(this, EventLevel.Information, 1000u, args);
+							Logger.Write(this, EventLevel.Info, 1000u, args);
 							break;
 						}
 						if (num == 0u)
@@ -123,14 +123,14 @@ namespace belnoria.LV
 							object[] args = new object[11];
 							args[5] = ex.Message;
 							args[7] = EventMessage.GetMessage(messageId, this);
-							Logger.Write(this, EventLevel.Information, 1000u, args);
+							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
 						catch (Exception ex2)
 						{
 							object[] args = new object[11];
 							args[5] = ex2.Message;
 							args[7] = EventMessage.GetMessage(110u, this);
-							Logger.Write(this, EventLevel.Information, 1000u, args);
+							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
 						processed.Add(shareName);
 						if (num == 1u)
@@ -231,7 +231,7 @@ namespace belnoria.LV
 							object[] args = new object[10];
 							args[5] = ex.Message;
 							args[7] = EventMessage.GetMessage(100u, this);
-							Logger.Write(this, EventLevel.Information, 1000u, args);
+							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
 					}
 					catch (Exception ex2)
@@ -239,7 +239,7 @@ namespace belnoria.LV
 						object[] args = new object[10];
 						args[5] = ex2.Message;
 						args[7] = EventMessage.GetMessage(101u, this);
-						Logger.Write(this, EventLevel.Information, 1000u, args);
+						Logger.Write(this, EventLevel.Info, 1000u, args);
 						num = 1u;
 					}
 					if (num == 0u)
@@ -315,7 +315,7 @@ namespace belnoria.LV
 					args[5] = ex.Message;
 					args[6] = ex.TargetSite;
 					args[7] = EventMessage.GetMessage(200u, this);
-					Logger.Write(this, EventLevel.Information, 1000u, args);
+					Logger.Write(this, EventLevel.Info, 1000u, args);
 					result = 1u;
 				}
 				catch (COMException ex2)
@@ -324,7 +324,7 @@ namespace belnoria.LV
 					args[4] = host.id;
 					args[5] = ex2.Message;
 					args[7] = EventMessage.GetMessage(201u, this);
-					Logger.Write(this, EventLevel.Information, 1000u, args);
+					Logger.Write(this, EventLevel.Info, 1000u, args);
 					result = 1u;
 				}
 				result2 = result;

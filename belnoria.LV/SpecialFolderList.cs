@@ -22,7 +22,7 @@ namespace belnoria.LV
 				if (!SpecialFolderList.sps.ContainsKey(host.pc))
 				{
 					Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
-					Management registry = new Management(host, WMINamespace.cimv2_default);
+					Management registry = new Management(host, WMINamespace.Default);
 					string[] profiles = registry.RegEnumKey(HKEY.HKEY_LOCAL_MACHINE, "Software\\Microsoft\\Windows NT\\CurrentVersion\\ProfileList");
 					Management remote = new Management(host);
 					foreach (string sid in profiles)

@@ -13,20 +13,6 @@ namespace IModule.JobCommandEvents
 		Proceed = 300,
 		Suspend = 400,
 		Resume = 500,
-		Initialize_Begin = Initialize,
-		initialize = Initialize,
-		Init = Initialize,
-		InitialState_Begin = InitialState,
-		Prepare = InitialState,
-		Proceed_Begin = Proceed,
-		proceed = Proceed,
-		Execute = Proceed,
-		Run = Proceed,
-		Suspend_Begin = Suspend,
-		suspend = Suspend,
-		ChangeState = Suspend,
-		Resume_Begin = Resume,
-		resume = Resume,
 	}
 	/// <summary>
 	/// Description of EventState.
@@ -37,13 +23,6 @@ namespace IModule.JobCommandEvents
 		Start = 10,
 		Progress = 50,
 		End = 90,
-		START = Start,
-		Sucsess = Start,
-		Serializing = Progress,
-		END = End,
-		Done = End,
-		Complete = End,
-		Finish = End,
 	}
 	public delegate void JobCommandDoneEventHandler(object sender, JobCommandDoneEventArgs e);
 	public delegate void JobCommandEventHandler(object sender, JobCommandEventArgs e);

@@ -34,20 +34,20 @@ namespace belnoria.LV.Commands
 		private string xmlfilename = "BackupShare.xml";
 		public override void Suspend()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Suspend, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Suspend, EventState.Start));
 			Serializer<State>.Suspend(state, Path.Combine(base.Jobdirectory, xmlfilename));
 			base.OnRaiseEvent(new JobCommandSerializedEventArgs());
 		}
 		public override void Initialize(string jobdirectory, CommandContext context)
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Init, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Initialize, EventState.Start));
 			base.Context = context;
 			base.Jobdirectory = jobdirectory;
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Init, EventState.Finish));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Initialize, EventState.End));
 		}
 		public override void InitialState()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.InitialState, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.InitialState, EventState.Start));
 			this.state = new State();
 			this.state.Init();
 			object obj;
@@ -76,7 +76,7 @@ namespace belnoria.LV.Commands
 		}
 		public override void Proceed()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Run, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Proceed, EventState.Start));
 			base.Check();
 			while (this.state.files.Count > 0)
 			{
@@ -165,7 +165,7 @@ namespace belnoria.LV.Commands
 		}
 		public override void Resume()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Resume, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Resume, EventState.Start));
 			state = Serializer<State>.Resume(Path.Combine(Jobdirectory, xmlfilename));
 			if (state == null)
 			{

@@ -46,20 +46,20 @@ namespace belnoria.LV.Commands
 		}
 		public override void Suspend()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Suspend, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Suspend, EventState.Start));
 			Serializer<State>.Suspend(state, Path.Combine(base.Jobdirectory, xmlfilename));
 			base.OnRaiseEvent(new JobCommandSerializedEventArgs());
 		}
 		public override void Initialize(string jobdirectory, CommandContext context)
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Init, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Initialize, EventState.Start));
 			base.Context = context;
 			base.Jobdirectory = jobdirectory;
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Init, EventState.Finish));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Initialize, EventState.End));
 		}
 		public override void InitialState()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.InitialState, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.InitialState, EventState.Start));
 			this.state = new State();
 			this.state.Init();
 			object obj;
@@ -98,17 +98,17 @@ namespace belnoria.LV.Commands
 		}
 		public override void Proceed()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Run, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Proceed, EventState.Start));
 			base.Check();
 			DriveInfo driveInfo = new DriveInfo(this.state.today.Substring(0, 1));
 			if (driveInfo.DriveFormat != "NTFS")
 			{
-				base.OnRaiseEvent(new JobCommandProgressEventArgs(510u, EventLevel.Information));
+				base.OnRaiseEvent(new JobCommandProgressEventArgs(510u, EventLevel.Info));
 				return;
 			}
 			if (driveInfo.DriveType == DriveType.Network)
 			{
-				base.OnRaiseEvent(new JobCommandProgressEventArgs(520u, EventLevel.Information));
+				base.OnRaiseEvent(new JobCommandProgressEventArgs(520u, EventLevel.Info));
 				return;
 			}
 			try
@@ -193,7 +193,7 @@ namespace belnoria.LV.Commands
 					{
 						stringBuilder.AppendLine(impFile);
 					}
-					base.OnRaiseEvent(new JobCommandProgressEventArgs(EventLevel.Information, 5010u, "", "", "", "", stringBuilder.ToString()));
+					base.OnRaiseEvent(new JobCommandProgressEventArgs(EventLevel.Info, 5010u, "", "", "", "", stringBuilder.ToString()));
 					MyConsole.WriteLine("retryfile: {0}", new object[]
 					{
 						this.state.Retry.Count
@@ -274,7 +274,7 @@ namespace belnoria.LV.Commands
 		}
 		public override void Resume()
 		{
-			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Verbose, CommandEvent.Resume, EventState.Start));
+			base.OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Resume, EventState.Start));
 			state = Serializer<State>.Resume(Path.Combine(Jobdirectory, xmlfilename));
 			if (state == null)
 			{

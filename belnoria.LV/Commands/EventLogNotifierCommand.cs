@@ -17,20 +17,20 @@ namespace belnoria.LV.Commands
 		private State state;
 
 		public override void Suspend() {
-			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Suspend_Begin, JobCommandEvents.EventState.Sucsess));
+			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Suspend, JobCommandEvents.EventState.Start));
 			Serializer<State>.Suspend(state, Path.Combine(Jobdirectory, xmlfilename));
 			OnRaiseEvent(new JobCommandEvents.JobCommandSerializedEventArgs());
 		}
 
 		public override void Initialize(string jobdirectory, CommandContext context) {
-			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Initialize_Begin, JobCommandEvents.EventState.Sucsess));
+			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Initialize, JobCommandEvents.EventState.Start));
 			Jobdirectory = jobdirectory;
 			Context = context;
-			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Initialize_Begin, JobCommandEvents.EventState.Done));
+			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Initialize, JobCommandEvents.EventState.End));
 		}
 
 		public override void InitialState() {
-			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.InitialState_Begin, JobCommandEvents.EventState.Sucsess));
+			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.InitialState, JobCommandEvents.EventState.Start));
 			state = new State();
 			state.init();
 
@@ -53,7 +53,7 @@ namespace belnoria.LV.Commands
 		public override string Name { get { return "EventLogNotifierCommand"; } }
 
 		public override void Proceed() {
-			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Proceed_Begin, JobCommandEvents.EventState.Sucsess));
+			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Proceed, JobCommandEvents.EventState.Start));
 
 			Check();
 			List<Event> log = new List<Event>();
@@ -103,7 +103,7 @@ namespace belnoria.LV.Commands
 		}
 
 		public override void Resume() {
-			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Resume_Begin, JobCommandEvents.EventState.Sucsess));
+			OnRaiseEvent(new JobCommandEvents.JobCommandEventArgs(EventLevel.Info, JobCommandEvents.CommandEvent.Resume, JobCommandEvents.EventState.Start));
 			state = Serializer<State>.Resume(Path.Combine(Jobdirectory, xmlfilename));
 
 			if (state == null) {

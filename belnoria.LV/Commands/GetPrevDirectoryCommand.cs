@@ -30,12 +30,12 @@ namespace belnoria.LV.Commands
         #region [initialize][initial state]
         public override void Initialize(string jobdirectory, IModule.CommandContext context)
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.initialize, IModule.JobCommandEvents.EventState.Start));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Initialize, IModule.JobCommandEvents.EventState.Start));
 
             this.Jobdirectory = jobdirectory;
             this.Context = context;
 
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.initialize, IModule.JobCommandEvents.EventState.Done));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Initialize, IModule.JobCommandEvents.EventState.End));
         }
         public override void InitialState()
         {
@@ -135,7 +135,7 @@ namespace belnoria.LV.Commands
         #region [proceed][suspend][resume][roleback]
         public override void Proceed()
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.proceed, IModule.JobCommandEvents.EventState.Start));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Proceed, IModule.JobCommandEvents.EventState.Start));
 
             Check();
             try
@@ -150,7 +150,7 @@ namespace belnoria.LV.Commands
         }
         public override void Suspend()
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.suspend, IModule.JobCommandEvents.EventState.Start));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Suspend, IModule.JobCommandEvents.EventState.Start));
 
             IModule.Serializer<State>.Suspend(this.state, Path.Combine(this.Jobdirectory, this.xmlfilename));
 
@@ -158,7 +158,7 @@ namespace belnoria.LV.Commands
         }
         public override void Resume()
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.resume, IModule.JobCommandEvents.EventState.Start));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Resume, IModule.JobCommandEvents.EventState.Start));
 
             state = IModule.Serializer<State>.Resume(Path.Combine(this.Jobdirectory, this.xmlfilename)); 
             

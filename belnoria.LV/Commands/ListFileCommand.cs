@@ -44,15 +44,15 @@ namespace belnoria.LV.Commands
         }
         public override void Initialize(string jobdirectory, IModule.CommandContext context)
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.INFO, IModule.JobCommandEvents.CommandEvent.Initialize, IModule.JobCommandEvents.EventState.START));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Initialize, IModule.JobCommandEvents.EventState.Start));
             //ジョブに書かれてる内容をコマンド内にもつ
             Jobdirectory = jobdirectory;
             Context = context;
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.INFO, IModule.JobCommandEvents.CommandEvent.Initialize, IModule.JobCommandEvents.EventState.END));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Initialize, IModule.JobCommandEvents.EventState.End));
         }
         public override void InitialState()
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.INFO, IModule.JobCommandEvents.CommandEvent.InitialState, IModule.JobCommandEvents.EventState.START));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.InitialState, IModule.JobCommandEvents.EventState.Start));
             //このコマンド用の状態を作成
             state = new State();
             state.Init();
@@ -114,7 +114,7 @@ namespace belnoria.LV.Commands
 
         public override void Resume()
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.INFO, IModule.JobCommandEvents.CommandEvent.Resume, IModule.JobCommandEvents.EventState.START));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Resume, IModule.JobCommandEvents.EventState.Start));
             //ファイルをロードして、この状態から再会
             state = IModule.Serializer<State>.Resume(Path.Combine(Jobdirectory, xmlfilename));
             if (state == null)
@@ -123,13 +123,13 @@ namespace belnoria.LV.Commands
         }
         public override void Suspend()
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.INFO, IModule.JobCommandEvents.CommandEvent.Suspend, IModule.JobCommandEvents.EventState.START));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Suspend, IModule.JobCommandEvents.EventState.Start));
             IModule.Serializer<State>.Suspend(state, Path.Combine(Jobdirectory, xmlfilename));
             OnRaiseEvent(new IModule.JobCommandEvents.JobCommandSerializedEventArgs());
         }
         public override void Proceed()
         {
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.INFO, IModule.JobCommandEvents.CommandEvent.Proceed, IModule.JobCommandEvents.EventState.START));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Proceed, IModule.JobCommandEvents.EventState.Start));
             Check();
             if (!state.firstTime && state.preLink)
             {
@@ -160,7 +160,7 @@ namespace belnoria.LV.Commands
 
             Context.Put("TotalFileCount", state.TotalFileCount);
             Context.Put("JobCount", state.JobCount);
-            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(510, IModule.EventLevel.INFO));
+            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(510, IModule.EventLevel.Info));
             IModule.FileMediator.Instance.list(state.familyId, state.TotalFileCount);
             IModule.FileMediator.Instance.prehardlink(state.familyId, state.HardinkCount);
 
@@ -175,7 +175,7 @@ namespace belnoria.LV.Commands
                     return;
                 if (path.Length >= 248)
                 {
-                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(520, IModule.EventLevel.WARN, path));
+                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(520, IModule.EventLevel.Warning, path));
                     return;
                 }
                 
@@ -228,10 +228,10 @@ namespace belnoria.LV.Commands
                                     if (obj.Properties["Name"].Value != null)
                                     {
                                         string name = obj.Properties["Name"].Value.ToString();
-                                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(540, IModule.EventLevel.WARN, name));
+                                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(540, IModule.EventLevel.Warning, name));
                                     }
                                     else
-                                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(540, IModule.EventLevel.WARN));
+                                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(540, IModule.EventLevel.Warning));
                                     continue;
                                 }
 
@@ -248,7 +248,7 @@ namespace belnoria.LV.Commands
                         }
                         else //例外としているが、これと同じ状態の時はクエリの結果が0件だが。もしかするとこれで正しいのか。
                         {
-                            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(542, IModule.EventLevel.WARN));
+                            OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(542, IModule.EventLevel.Warning));
                         }
                     }
                 }
@@ -267,7 +267,7 @@ namespace belnoria.LV.Commands
                         {
                             if (obj.Properties["Name"].Value == null)
                             {
-                                OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(541, IModule.EventLevel.WARN));
+                                OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(541, IModule.EventLevel.Warning));
                                 continue;
                             }
                             string name = obj.Properties["Name"].Value.ToString();
@@ -276,7 +276,7 @@ namespace belnoria.LV.Commands
                     }
                     else
                     {
-                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(542, IModule.EventLevel.WARN));
+                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(542, IModule.EventLevel.Warning));
                     }
                 }
             }
@@ -366,12 +366,12 @@ namespace belnoria.LV.Commands
                 bool ret = proc.WaitForExit(5 * 1000);
                 if (!ret)
                 {
-                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(549, IModule.EventLevel.ERROR));
+                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(549, IModule.EventLevel.Error));
                     continue;
                 }
                 if (proc.ExitCode != 0)
                 {
-                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(550, IModule.EventLevel.ERROR));
+                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(550, IModule.EventLevel.Error));
                     continue;
                 }
                 state.HardinkCount++;

@@ -28,7 +28,7 @@ namespace belnoria.LV.Commands {
 			OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Initialize,IModule.JobCommandEvents.EventState.Start));
 			this.Jobdirectory = jobdirectory;
 			this.Context = context;
-			OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Initialize,IModule.JobCommandEvents.EventState.Done));
+			OnRaiseEvent(new IModule.JobCommandEvents.JobCommandEventArgs(IModule.EventLevel.Info, IModule.JobCommandEvents.CommandEvent.Initialize,IModule.JobCommandEvents.EventState.End));
 		}
 
 		public override void InitialState()	{

@@ -16,7 +16,7 @@ namespace belnoria.LV.Commands
 		#region IJobCommand
 		public override void Suspend()
 		{
-			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.ChangeState, EventState.Serializing));
+			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Suspend, EventState.Progress));
 			Serializer<State>.Suspend(state, Path.Combine(Jobdirectory, xmlfilename));
 			OnRaiseEvent(new JobCommandSerializedEventArgs());
 		}
@@ -28,11 +28,11 @@ namespace belnoria.LV.Commands
 			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Initialize, EventState.Start));
 			Jobdirectory = jobdirectory;
 			Context = context;
-			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Initialize, EventState.Complete));
+			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Initialize, EventState.End));
 		}
 		public override void InitialState()
 		{
-			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Prepare, EventState.Start));
+			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.InitialState, EventState.Start));
 			state = new State();
 			state.init();
 			SplitPath();
@@ -124,7 +124,7 @@ namespace belnoria.LV.Commands
 				{
 					string spath = splitpath[1];
 
-					m = new Management(state.host, WMINamespace.StdRegProv);
+					m = new Management(state.host, WMINamespace.Default);
 					//						 ProfileListのSIDを取得
 					string[] subkeys = m.RegEnumKey(HKEY.HKEY_LOCAL_MACHINE, @"Software\Microsoft\Windows NT\CurrentVersion\ProfileList");
 					Management m2 = new Management(state.host);
@@ -165,7 +165,7 @@ namespace belnoria.LV.Commands
 		#endregion
 		public override void Proceed()
 		{
-			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Execute, EventState.Start));
+			OnRaiseEvent(new JobCommandEventArgs(EventLevel.Info, CommandEvent.Proceed, EventState.Start));
 			Check();
 			FileMediator.Instance.NewCounter(state.familyId);
 			while (state.pathStack.Count > 0)
