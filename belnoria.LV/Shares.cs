@@ -62,10 +62,10 @@ namespace belnoria.LV
 							args[7] = EventMessage.GetMessage(messageId, this);
 							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
 							object[] args = new object[11];
-							args[5] = ex2.Message;
+							args[5] = ex.Message;
 							args[7] = EventMessage.GetMessage(110u, this);
 							Logger.Write(this, EventLevel.Info, 1000u, args);
 							break;
@@ -83,7 +83,7 @@ namespace belnoria.LV
 					{
 						list.Add(current);
 					}
-					Serializer<ShareMediator.State>.Suspend(this, Path.Combine(StaticStrings.ExecPath, ShareMediator.XmlFile));
+					Serializer<State>.Suspend(this, Path.Combine(StaticStrings.ExecPath, XmlFile));
 				}
 				foreach (string host in list)
 				{
@@ -125,10 +125,10 @@ namespace belnoria.LV
 							args[7] = EventMessage.GetMessage(messageId, this);
 							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
 							object[] args = new object[11];
-							args[5] = ex2.Message;
+							args[5] = ex.Message;
 							args[7] = EventMessage.GetMessage(110u, this);
 							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
@@ -151,7 +151,7 @@ namespace belnoria.LV
 				{
 					this.shareList.Remove(host);
 				}
-				Serializer<ShareMediator.State>.Suspend(this, Path.Combine(StaticStrings.ExecPath, ShareMediator.XmlFile));
+				Serializer<State>.Suspend(this, Path.Combine(StaticStrings.ExecPath, XmlFile));
 				this.currentShare = "";
 				this.currentHost = null;
 			}
@@ -160,16 +160,16 @@ namespace belnoria.LV
 		public HostInfo currentHost;
 		public string currentShare;
 		private static string XmlFile = "ShareList.xml";
-		public ShareMediator.State state = new ShareMediator.State();
+		public State state = new State();
 		private static object syncObject = new object();
 		private ShareMediator()
 		{
-			if (File.Exists(Path.Combine(StaticStrings.ExecPath, ShareMediator.XmlFile)))
+			if (File.Exists(Path.Combine(StaticStrings.ExecPath, XmlFile)))
 			{
-				this.state = Serializer<ShareMediator.State>.Resume(Path.Combine(StaticStrings.ExecPath, ShareMediator.XmlFile));
+				this.state = Serializer<State>.Resume(Path.Combine(StaticStrings.ExecPath, XmlFile));
 				if (this.state == null)
 				{
-					this.state = new ShareMediator.State();
+					this.state = new State();
 					return;
 				}
 				this.state.DeleteShareOnStart();
@@ -179,42 +179,29 @@ namespace belnoria.LV
 		{
 			get
 			{
-				if (ShareMediator.instance == null)
+				if (instance == null)
 				{
-					object obj;
-					Monitor.Enter(obj = ShareMediator.syncObject);
-					try
+					lock (syncObject)
 					{
-						if (ShareMediator.instance == null)
+						if (instance == null)
 						{
-							ShareMediator.instance = new ShareMediator();
+							instance = new ShareMediator();
 						}
 					}
-					finally
-					{
-						Monitor.Exit(obj);
-					}
 				}
-				return ShareMediator.instance;
+				return instance;
 			}
 		}
 		public uint UnLoad(HostInfo host, string shareName)
 		{
-			object obj;
-			Monitor.Enter(obj = ShareMediator.syncObject);
-			uint result;
-			try
+			lock (syncObject)
 			{
 				this.currentHost = host;
 				this.currentShare = shareName;
 				uint num = 1u;
 				if (this.state.shareList.ContainsKey(host.pc) && this.state.shareList[host.pc].shares.ContainsKey(shareName))
 				{
-					MyConsole.WriteLine("delete share {0}-{1}", new object[]
-					{
-						host.pc,
-						shareName
-					});
+					MyConsole.WriteLine("delete share {0}-{1}", host.pc, shareName);
 					try
 					{
 						Management management = new Management(host);
@@ -234,10 +221,10 @@ namespace belnoria.LV
 							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
 						object[] args = new object[10];
-						args[5] = ex2.Message;
+						args[5] = ex.Message;
 						args[7] = EventMessage.GetMessage(101u, this);
 						Logger.Write(this, EventLevel.Info, 1000u, args);
 						num = 1u;
@@ -255,15 +242,10 @@ namespace belnoria.LV
 						this.state.shareList[host.pc].shares.Remove(shareName);
 						this.state.shareList[host.pc].DeleteShares.Add(shareName);
 					}
-					Serializer<ShareMediator.State>.Suspend(this.state, Path.Combine(StaticStrings.ExecPath, ShareMediator.XmlFile));
+					Serializer<State>.Suspend(this.state, Path.Combine(StaticStrings.ExecPath, XmlFile));
 				}
-				result = num;
+				return num;
 			}
-			finally
-			{
-				Monitor.Exit(obj);
-			}
-			return result;
 		}
 		public int GetShareHash(HostInfo host)
 		{
@@ -272,25 +254,18 @@ namespace belnoria.LV
 		public uint Load(HostInfo host, string drive, string shareHash)
 		{
 			uint result = 0u;
-			string text = drive + shareHash + "$";
-			object obj;
-			Monitor.Enter(obj = ShareMediator.syncObject);
-			uint result2;
-			try
+			string shareName = drive + shareHash + "$";
+			lock (syncObject)
 			{
 				this.currentHost = host;
-				this.currentShare = text;
+				this.currentShare = shareName;
 				this.state.DeleteShare();
-				MyConsole.WriteLine("create share {0}-{1}", new object[]
-				{
-					host.pc,
-					text
-				});
+				MyConsole.WriteLine("create share {0}-{1}", host.pc, shareName);
 				if (this.state.shareList.ContainsKey(host.pc))
 				{
-					if (!this.state.shareList[host.pc].shares.ContainsKey(text))
+					if (!this.state.shareList[host.pc].shares.ContainsKey(shareName))
 					{
-						this.state.shareList[host.pc].shares.Add(text, DateTime.Now);
+						this.state.shareList[host.pc].shares.Add(shareName, DateTime.Now);
 					}
 				}
 				else
@@ -300,13 +275,13 @@ namespace belnoria.LV
 					shares.hostid = host.id;
 					shares.account = host.user;
 					shares.shares = new XmlDictionary<string, DateTime>();
-					shares.shares.Add(text, DateTime.Now);
+					shares.shares.Add(shareName, DateTime.Now);
 					this.state.shareList.Add(host.pc, shares);
 				}
-				Serializer<ShareMediator.State>.Suspend(this.state, Path.Combine(StaticStrings.ExecPath, ShareMediator.XmlFile));
+				Serializer<State>.Suspend(this.state, Path.Combine(StaticStrings.ExecPath, XmlFile));
 				try
 				{
-					result = this.Create(text, drive, host);
+					result = this.Create(shareName, drive, host);
 				}
 				catch (ManagementException ex)
 				{
@@ -318,22 +293,17 @@ namespace belnoria.LV
 					Logger.Write(this, EventLevel.Info, 1000u, args);
 					result = 1u;
 				}
-				catch (COMException ex2)
+				catch (COMException ex)
 				{
 					object[] args = new object[10];
 					args[4] = host.id;
-					args[5] = ex2.Message;
+					args[5] = ex.Message;
 					args[7] = EventMessage.GetMessage(201u, this);
 					Logger.Write(this, EventLevel.Info, 1000u, args);
 					result = 1u;
 				}
-				result2 = result;
+				return result;
 			}
-			finally
-			{
-				Monitor.Exit(obj);
-			}
-			return result2;
 		}
 		private uint Create(string shareName, string drive, HostInfo host)
 		{

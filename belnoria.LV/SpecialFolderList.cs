@@ -6,20 +6,20 @@ namespace belnoria.LV
 {
 	public static class SpecialFolderList
 	{
-		private static Dictionary<string, Dictionary<string, List<string>>> sps = new Dictionary<string, Dictionary<string, List<string>>>();
+		private static Dictionary<string, Dictionary<string, List<string>>> specialFolders = new Dictionary<string, Dictionary<string, List<string>>>();
 		private static ReaderWriterLockSlim rwlock = new ReaderWriterLockSlim();
 		private static DateTime createdDate = DateTime.MinValue;
 		public static void Init(HostInfo host)
 		{
-			SpecialFolderList.rwlock.EnterWriteLock();
+			rwlock.EnterWriteLock();
 			try
 			{
-				if (SpecialFolderList.createdDate != DateTime.Now.Date)
+				if (createdDate != DateTime.Now.Date)
 				{
-					SpecialFolderList.sps.Clear();
-					SpecialFolderList.createdDate = DateTime.Now.Date;
+					specialFolders.Clear();
+					createdDate = DateTime.Now.Date;
 				}
-				if (!SpecialFolderList.sps.ContainsKey(host.pc))
+				if (!specialFolders.ContainsKey(host.pc))
 				{
 					Dictionary<string, List<string>> dictionary = new Dictionary<string, List<string>>();
 					Management registry = new Management(host, WMINamespace.Default);
@@ -61,23 +61,23 @@ namespace belnoria.LV
 							remote.CreateProcess("reg.exe UNLOAD HKU\\" + sid, null, null);
 						}
 					}
-					SpecialFolderList.sps.Add(host.pc, dictionary);
+					specialFolders.Add(host.pc, dictionary);
 				}
 			}
 			finally
 			{
-				SpecialFolderList.rwlock.ExitWriteLock();
+				rwlock.ExitWriteLock();
 			}
 		}
 		public static string[] GetFolder(string host, string name)
 		{
-			SpecialFolderList.rwlock.EnterReadLock();
+			rwlock.EnterReadLock();
 			string[] result;
 			try
 			{
-				if (SpecialFolderList.sps.ContainsKey(host) && SpecialFolderList.sps[host].ContainsKey(name))
+				if (specialFolders.ContainsKey(host) && specialFolders[host].ContainsKey(name))
 				{
-					result = SpecialFolderList.sps[host][name].ToArray();
+					result = specialFolders[host][name].ToArray();
 				}
 				else
 				{
@@ -86,7 +86,7 @@ namespace belnoria.LV
 			}
 			finally
 			{
-				SpecialFolderList.rwlock.ExitReadLock();
+				rwlock.ExitReadLock();
 			}
 			return result;
 		}

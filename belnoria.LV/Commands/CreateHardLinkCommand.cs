@@ -141,8 +141,7 @@ namespace belnoria.LV.Commands
 							string directory = Path.GetDirectoryName(todayPath);
 							if (!string.IsNullOrEmpty(directory))
 							{
-								char directorySeparatorChar = Path.DirectorySeparatorChar;
-								if (!directory.EndsWith(directorySeparatorChar.ToString()))
+								if (!directory.EndsWith(Path.DirectorySeparatorChar.ToString()))
 								{
 									directory += Path.DirectorySeparatorChar;
 								}
@@ -151,7 +150,7 @@ namespace belnoria.LV.Commands
 							{
 								Directory.CreateDirectory(directory);
 							}
-							bool created = CreateHardLinkCommand.CreateHardLink(todayPath, yesterdayPath, IntPtr.Zero);
+							bool created = CreateHardLink(todayPath, yesterdayPath, IntPtr.Zero);
 							if (created)
 							{
 								this.state.Done.Add(todayPath);
@@ -176,9 +175,9 @@ namespace belnoria.LV.Commands
 					this.Suspend();
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				throw new JobCommandException(540u, ex2.Message, ex2.StackTrace);
+				throw new JobCommandException(540u, ex.Message, ex.StackTrace);
 			}
 			if (this.state.Retry.Count > 0 || this.state.impFiles.Count > 0)
 			{
@@ -194,34 +193,31 @@ namespace belnoria.LV.Commands
 						stringBuilder.AppendLine(impFile);
 					}
 					base.OnRaiseEvent(new JobCommandProgressEventArgs(EventLevel.Info, 5010u, "", "", "", "", stringBuilder.ToString()));
-					MyConsole.WriteLine("retryfile: {0}", new object[]
-					{
-						this.state.Retry.Count
-					});
+					MyConsole.WriteLine("retryfile: {0}", this.state.Retry.Count);
 					this.CopyRetry();
 				}
 				else
 				{
 					if (this.state.impFiles.Count > 0)
 					{
-						StringBuilder stringBuilder2 = new StringBuilder();
+						StringBuilder stringBuilder = new StringBuilder();
 						foreach (string impFile in this.state.impFiles)
 						{
-							stringBuilder2.AppendLine(impFile);
+							stringBuilder.AppendLine(impFile);
 						}
-						base.OnRaiseEvent(new JobCommandProgressEventArgs(EventLevel.Warning, 5011u, "", "", "", "", stringBuilder2.ToString()));
+						base.OnRaiseEvent(new JobCommandProgressEventArgs(EventLevel.Warning, 5011u, "", "", "", "", stringBuilder.ToString()));
 					}
 					if (this.state.Retry.Count > 0)
 					{
-						StringBuilder stringBuilder3 = new StringBuilder();
+						StringBuilder stringBuilder = new StringBuilder();
 						foreach (string retryFile in this.state.Retry)
 						{
-							stringBuilder3.AppendLine(retryFile);
+							stringBuilder.AppendLine(retryFile);
 							this.state.hardlinkFile.Enqueue(retryFile);
 						}
 						this.state.Retry.Clear();
 						this.Suspend();
-						throw new JobCommandException(580u, "", stringBuilder3.ToString());
+						throw new JobCommandException(580u, "", stringBuilder.ToString());
 					}
 				}
 			}
