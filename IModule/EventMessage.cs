@@ -136,14 +136,14 @@ namespace IModule {
             return m_param.ToArray();
         }
 
-        private static object[] GetMethodParam(MEMBERMETHODPARAM[] pARAM) {
-            if (pARAM == null)
+        private static object[] GetMethodParam(MEMBERMETHODPARAM[] methodParams) {
+            if (methodParams == null)
                 return null;
-            if (pARAM.Length == 0)
+            if (methodParams.Length == 0)
                 return null;
 
             List<object> ret = new List<object>();
-            foreach (MEMBERMETHODPARAM item in pARAM) {
+            foreach (MEMBERMETHODPARAM item in methodParams) {
                 if (item.type == "int") {
                     int value;
                     Int32.TryParse(item.Value, out value);

@@ -12,14 +12,14 @@ namespace IModule
 
         public static JobCommandFactoryBuilder newJobCommandFactoryBuilder(String assemblyName, string className)
         {
-            JobCommandFactoryBuilder jobCommandFactoryBufider = null;
+            JobCommandFactoryBuilder jobCommandFactoryBuilder = null;
             try
             {
                 Assembly useAssembly = Assembly.LoadFrom(assemblyName);
-                Type t2 = useAssembly.GetType(className);
-                if (t2.IsClass && t2.IsPublic && !t2.IsAbstract && t2.BaseType == typeof(JobCommandFactoryBuilder))
+                Type type = useAssembly.GetType(className);
+                if (type.IsClass && type.IsPublic && !type.IsAbstract && type.BaseType == typeof(JobCommandFactoryBuilder))
                 {
-                    jobCommandFactoryBufider =
+                    jobCommandFactoryBuilder =
                         (JobCommandFactoryBuilder)useAssembly.CreateInstance(className);
                 }
             }
@@ -31,7 +31,7 @@ namespace IModule
             {
                 Console.Write(ex.Message);
             }
-            return jobCommandFactoryBufider;
+            return jobCommandFactoryBuilder;
         }
     }
 

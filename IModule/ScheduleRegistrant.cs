@@ -44,12 +44,12 @@ namespace IModule
 
         private void CreateManager()
         {
-            Dictionary<string, PluginInfo<IHostManager>> hostris = PluginInfo<IHostManager>.Find(path);
+            Dictionary<string, PluginInfo<IHostManager>> hostdir = PluginInfo<IHostManager>.Find(path);
             Dictionary<string, PluginInfo<IHostGroupManager>> hostgroupsdir = PluginInfo<IHostGroupManager>.Find(path);
             Dictionary<string, PluginInfo<IGroupManager>> groupdir = PluginInfo<IGroupManager>.Find(path);
             Dictionary<string, PluginInfo<IScheduleReader>> scheduledir = PluginInfo<IScheduleReader>.Find(path);
             Dictionary<string, PluginInfo<IJobFactory>> jobdir = PluginInfo<IJobFactory>.Find(path);
-            hostManager = hostris["belnoria.LV.WrappedHostManager"].CreateInstance();
+            hostManager = hostdir["belnoria.LV.WrappedHostManager"].CreateInstance();
             hostGroupManager = hostgroupsdir["belnoria.LV.HostGroupManager"].CreateInstance();
             groupManager = groupdir["belnoria.LV.GroupManager"].CreateInstance();
             scheduleReader = scheduledir["belnoria.LV.ScheduleReader"].CreateInstance();
@@ -269,7 +269,7 @@ namespace IModule
             for (int i = 0; i < targethostids.Length; i++)
             {
                 int id = int.Parse(targethostids[i]);
-                JobQueueItem item2 = NewMethod(id, item);
+                JobQueueItem item2 = CopyJobForHost(id, item);
                 if (item2 != null)
                     list.Add(item2);
             }
@@ -279,7 +279,7 @@ namespace IModule
                 int[] hostids = hostGroupManager.GetGroupHost(id);
                 for (int j = 0; j < hostids.Length; j++)
                 {
-                    JobQueueItem item2 = NewMethod(hostids[j], item);
+                    JobQueueItem item2 = CopyJobForHost(hostids[j], item);
                     if (item2 != null)
                         list.Add(item2);
                 }
@@ -295,21 +295,21 @@ namespace IModule
             return list.ToArray();
         }
 
-        private JobQueueItem NewMethod(int targetid, JobQueueItem item)
+        private JobQueueItem CopyJobForHost(int targetid, JobQueueItem item)
         {
-            JobQueueItem item2_1 = Serializer<JobQueueItem>.Copy(item);
+            JobQueueItem job = Serializer<JobQueueItem>.Copy(item);
             HostInfo host = hostManager.newHostInfo(targetid);
             if (host != null)
             {
                 System.Threading.Interlocked.Increment(ref jobid);
-                item2_1.id = jobid;
-                item2_1.familyId = jobid;
-                item2_1.targetid = host.id;
-                item2_1.context.Put("host", host);
-                item2_1.context.Put("TargetId", item2_1.targetid);
-                item2_1.context.Put("FamilyId", item2_1.familyId);
-                PutPrevTime(item2_1, item2_1.targetid);
-                return item2_1;
+                job.id = jobid;
+                job.familyId = jobid;
+                job.targetid = host.id;
+                job.context.Put("host", host);
+                job.context.Put("TargetId", job.targetid);
+                job.context.Put("FamilyId", job.familyId);
+                PutPrevTime(job, job.targetid);
+                return job;
             }
             return null;
         }

@@ -125,9 +125,9 @@ namespace belnoria.LV
             }
             return PBACKStatusEnum.None;
         }
-        private static bool Exist(IModule.HostInfo hostid)
+        private static bool Exist(IModule.HostInfo host)
         {
-            PBACKStatusEnum current = LastStatus(hostid);
+            PBACKStatusEnum current = LastStatus(host);
             if (current == PBACKStatusEnum.None)
                 return false;
             return true;

@@ -47,12 +47,12 @@ namespace belnoria.LV
 
 		private void AddHostGroupList(UNIT unit) {
 			if (unit.HOSTGROUP != null) {
-				foreach (UNITHOSTGROUP glo in unit.HOSTGROUP) {
-					int id = int.Parse(glo.id);
-					if (glo.REF != null) {
+				foreach (UNITHOSTGROUP hostgroup in unit.HOSTGROUP) {
+					int id = int.Parse(hostgroup.id);
+					if (hostgroup.REF != null) {
 						GroupInfo ginfo = new GroupInfo();
 
-						foreach (REF ref1 in glo.REF) {
+						foreach (REF ref1 in hostgroup.REF) {
 							if (ref1.node == "HOST")
 								ginfo.hosts.Add(int.Parse(ref1.id));
 							else if (ref1.node == "HOSTGROUP")
@@ -70,12 +70,12 @@ namespace belnoria.LV
 				
 			}
 		}
-		private IEnumerable<int> ho(int gid){
+		private IEnumerable<int> GetHosts(int gid){
 			foreach (int h in groups[gid].hosts){
 				yield return h;
 			}
 			foreach (int gs in groups[gid].groups){
-				foreach(int h in ho(gs)){
+				foreach(int h in GetHosts(gs)){
 					yield return h;
 				}
 			}
@@ -84,7 +84,7 @@ namespace belnoria.LV
         /// </summary>
 		public int[] GetGroupHost(int groupid) {
 			HashSet<int> array = new HashSet<int>();
-			foreach(int h in ho(groupid)){
+			foreach(int h in GetHosts(groupid)){
 				array.Add(h);
 			}
 			return array.ToArray();

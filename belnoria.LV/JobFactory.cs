@@ -27,11 +27,11 @@ namespace belnoria.LV
 			this.TemplateManagerBuild(colony);
 		}
 
-        private Dictionary<int, UNITTEMPLATE> groups;
+        private Dictionary<int, UNITTEMPLATE> templates;
 
 		private void TemplateManagerBuild(IModule.UNIT colony)
 		{
-			groups = new Dictionary<int, UNITTEMPLATE>();
+			templates = new Dictionary<int, UNITTEMPLATE>();
                 
             this.AddTemplateList(colony);
 		}
@@ -40,10 +40,10 @@ namespace belnoria.LV
 		{
 			if (unit.TEMPLATE != null)
 			{
-				foreach (IModule.UNITTEMPLATE temp in unit.TEMPLATE)
+				foreach (IModule.UNITTEMPLATE template in unit.TEMPLATE)
 				{
-					int id = int.Parse(temp.id);
-					groups.Add(id,temp);
+					int id = int.Parse(template.id);
+					templates.Add(id,template);
 					
 				}
 			}
@@ -59,7 +59,7 @@ namespace belnoria.LV
 
 		private UNITTEMPLATE GetTemplate(int id)
 		{
-			return groups[id];
+			return templates[id];
 		}
 		
         private int jobnumber;

@@ -30,7 +30,7 @@ namespace belnoria.LV
                 jobOperators[i].Start += new IModule.JobOperatorEvents.JobStartEventHandler(jobOperator_Start);
                 jobOperators[i].Done += new IModule.JobOperatorEvents.JobDoneEventHandler(jobOperator_Done);
                 jobOperators[i].Aborted += new IModule.JobOperatorEvents.JobAbortedEventHandler(jobOperator_Aborted);
-                jobOperators[i].Hibernated += new IModule.JobOperatorEvents.JobHibernatedEventHandler(JobOperator_Hibanated);
+                jobOperators[i].Hibernated += new IModule.JobOperatorEvents.JobHibernatedEventHandler(jobOperator_Hibernated);
             }
         }
         public void Do(IModule.JobQueueItem job)
@@ -119,10 +119,10 @@ namespace belnoria.LV
                             el = IModule.EventLevel.Warning;
                             BackupStatusOutput.Abend(host);
 
-                            string xx;
-                            if (BackupJobQueueItem.GetBackupFolder(job, out xx))
+                            string backupFolder;
+                            if (BackupJobQueueItem.GetBackupFolder(job, out backupFolder))
                             {
-                                Directory.Move(xx, xx + "_NG");
+                                Directory.Move(backupFolder, backupFolder + "_NG");
                             }
                         }
                     }
@@ -154,7 +154,7 @@ namespace belnoria.LV
             o.Status = IModule.JobOperator.STATUSCODE.WAIT;
         }
 
-        static void JobOperator_Hibanated(object sender, IModule.JobOperatorEvents.JobHibernatedEventArgs e)
+        static void jobOperator_Hibernated(object sender, IModule.JobOperatorEvents.JobHibernatedEventArgs e)
         {
             IModule.JobOperator o = (IModule.JobOperator)sender;
             IModule.JobQueueItem job = e.Item;
@@ -211,10 +211,10 @@ namespace belnoria.LV
                             el = IModule.EventLevel.Warning;
                             BackupStatusOutput.Abend(host);
 
-                            string xx;
-                            if (BackupJobQueueItem.GetBackupFolder(job, out xx))
+                            string backupFolder;
+                            if (BackupJobQueueItem.GetBackupFolder(job, out backupFolder))
                             {
-                                Directory.Move(xx, xx + "_NG");
+                                Directory.Move(backupFolder, backupFolder + "_NG");
                             }
                         }
                     }

@@ -12,7 +12,7 @@ namespace belnoria.LV.Commands
         public State state;
         string xmlfilename = "ListFileCommand.xml";
 
-        IModule.Management f;
+        IModule.Management management;
 
         public ListFileCommand()
         {
@@ -141,7 +141,7 @@ namespace belnoria.LV.Commands
                 }
             }
 
-            f = new IModule.Management(state.host);
+            management = new IModule.Management(state.host);
             while (state.pathStack.Count > 0)
             {
                 string directory = state.pathStack.Pop();
@@ -209,7 +209,7 @@ namespace belnoria.LV.Commands
                 while (retry-- > 0)  //取得カラムにnullがある場合に再実行。3回。
                 {
                     List<IModule.FileInfo> temp = new List<IModule.FileInfo>();
-                    using (ManagementObjectCollection col = f.Query(query))
+                    using (ManagementObjectCollection col = management.Query(query))
                     {
                         if (col != null)
                         {
@@ -259,7 +259,7 @@ namespace belnoria.LV.Commands
                                       "where Drive = '{0}' and Path='{1}\\\\'",
                                       disc, dir);
 
-                using (ManagementObjectCollection col = f.Query(query))
+                using (ManagementObjectCollection col = management.Query(query))
                 {
                     if (col != null)
                     {
@@ -348,9 +348,9 @@ namespace belnoria.LV.Commands
             foreach (FileInfo fi in di.GetFiles())
             {
                 string first = fi.FullName;
-                string secor = first.Replace(state.yesterday, state.today);
-                string arg = string.Format("hardlink create \"{0}\" \"{1}\"", secor, first);
-                string dir = Path.GetDirectoryName(secor);
+                string second = first.Replace(state.yesterday, state.today);
+                string arg = string.Format("hardlink create \"{0}\" \"{1}\"", second, first);
+                string dir = Path.GetDirectoryName(second);
                 if (!Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
 
