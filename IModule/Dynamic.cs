@@ -36,8 +36,7 @@ namespace IModule
 			if (fi == null) {
 				return null;
 			}
-	        object fvalue = fi.GetValue(obj);
-			return fvalue;
+			return fi.GetValue(obj);
 		}
 		public static object GetProperty (object obj,string name) {
 			Type t = obj.GetType();
@@ -45,8 +44,7 @@ namespace IModule
 			if (pi == null) {
 				return null;
 			}
-	        object pvalue = pi.GetValue(obj,null);
-			return pvalue;
+			return pi.GetValue(obj,null);
 		}
 		public static object ExecMethod (object obj,string name, object[] param) {
 			Type t = obj.GetType();
@@ -58,13 +56,11 @@ namespace IModule
 			if (param != null && plength!= param.Length) {
 				return null;
 			}
-	        object mvalue = mi.Invoke(obj,param);
-			return mvalue;
+			return mi.Invoke(obj,param);
 		}
 		public static object GetVersion(object obj) {
 			Type t = obj.GetType();
-			System.Version version = t.Assembly.GetName().Version;
-			return version;
+			return t.Assembly.GetName().Version;
 		}
 		
 	}

@@ -373,8 +373,6 @@ namespace IModule
 		/// <param name="e">イベント情報</param>
 		private void command_Event(Object sender, JobCommandEvents.JobCommandEventArgs e)
 		{
-			JobCommand comm = (JobCommand)sender;
-
 	        if (e.special)
 	        {
 		        Logger.Write(sender, e.level, e.messageId,

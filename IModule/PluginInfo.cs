@@ -54,8 +54,7 @@ namespace IModule {
 		public  T CreateInstance() {
 			try {
 				Assembly asm = System.Reflection.Assembly.LoadFrom(this.Location);
-				T obj = (T)asm.CreateInstance(this.ClassName);
-				return obj;
+				return (T)asm.CreateInstance(this.ClassName);
 			} catch (Exception ex) {
 				Console.Write(ex.Message);
 				return default(T);

@@ -37,7 +37,6 @@ namespace belnoria.LV.PBACKConsole
 				Console.WriteLine("Not Supported!!");
 				return;
 			}
-			string domain = Environment.MachineName;
 						
 			this.port = 1024;
 
@@ -76,8 +75,7 @@ namespace belnoria.LV.PBACKConsole
 				return;
 			}
 
-			HttpListenerContext context = null;
-			context = listener.EndGetContext(ar);
+			HttpListenerContext context = listener.EndGetContext(ar);
 			listener.BeginGetContext(new AsyncCallback(ListenerCallback), listener);
 
 			if( !TaskExecution(context)) {

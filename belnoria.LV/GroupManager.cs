@@ -29,8 +29,7 @@ namespace belnoria.LV {
 		private DateTime filetime = DateTime.MinValue;
 
 		public GroupManager() {
-			string DBPath = StaticStrings.ExecPath;
-			xmlpath = Path.Combine(DBPath, xmlfile);
+			xmlpath = Path.Combine(StaticStrings.ExecPath, xmlfile);
 		}
 
 		public void Init(){

@@ -24,8 +24,7 @@ namespace belnoria.LV
         private readonly string xmlpath;
         private Dictionary<int, GroupInfo> groups;
         public HostGroupManager() {
-            string currentExecPath = StaticStrings.ExecPath;
-            this.xmlpath = Path.Combine(currentExecPath, xmlfile);
+            this.xmlpath = Path.Combine(StaticStrings.ExecPath, xmlfile);
         }
         DateTime filetime = DateTime.MinValue;
         public void Init() {

@@ -9,8 +9,7 @@ namespace belnoria.LV
         private static string xmlfile = "colony.xml";
         private readonly string xmlpath;
         public JobFactory() {
-            string currentExecPath = StaticStrings.ExecPath;
-            this.xmlpath = Path.Combine(currentExecPath, xmlfile);
+            this.xmlpath = Path.Combine(StaticStrings.ExecPath, xmlfile);
         }
 
         DateTime filetime = DateTime.MinValue;
@@ -121,7 +120,7 @@ namespace belnoria.LV
 				}
 
 			}
-			commonContext.Put("host", (object)host);
+			commonContext.Put("host", host);
 			commonContext.Put("NowDate", DateTime.Now.ToString("yyyy年MM月dd日"));
 			commonContext.Put("TargetId",job.targetid);
 			commonContext.Put("TemplateId",job.templateid);

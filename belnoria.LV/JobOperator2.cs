@@ -57,20 +57,20 @@ namespace belnoria.LV
 
             if (!item.hibernate)
             {
-                IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)1001,
+                IModule.Logger.Write(sender, IModule.EventLevel.Info, 1001,
                 item.familyId, item.id, item.name, item.templateid, item.targetid, null, null, null, null, null);
 
                 if (item.id == item.familyId
                 && item.name.StartsWith("バックアップ"))
                 {
-                    IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)100,
+                    IModule.Logger.Write(sender, IModule.EventLevel.Info, 100,
                     item.familyId, null, item.name, item.templateid, item.targetid, null, null, null, null, null);
                     BackupStatusOutput.Active((IModule.HostInfo)item.context.Get2("host"));
                 }
             }
             else
             {
-                IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)1002,
+                IModule.Logger.Write(sender, IModule.EventLevel.Info, 1002,
                 item.familyId, item.id, item.name, item.templateid, item.targetid, null, null, null, null, null);
                 if (item.name.StartsWith("バックアップ"))
                     BackupStatusOutput.ReStart((IModule.HostInfo)item.context.Get2("host"));
@@ -135,18 +135,18 @@ namespace belnoria.LV
 
                     IModule.FileMediator.Instance.Remove(job.familyId);
 
-                    IModule.Logger.Write(sender, el, (uint)1012,
+                    IModule.Logger.Write(sender, el, 1012,
                         job.familyId, null, job.name, job.templateid, job.targetid, strcnt, strtmp, IModule.EventMessage.GetMessage(1012, job), null, null);
                 }
 
-                IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)1011,
+                IModule.Logger.Write(sender, IModule.EventLevel.Info, 1011,
                 job.familyId, null, job.name, job.templateid, job.targetid, str, null, IModule.EventMessage.GetMessage(1011, job), null, null);
 
                 family.Remove(job.familyId);
             }
             spooler.EndJob(job);
 
-            IModule.Logger.Write(sender, IModule.EventLevel.Warning, (uint)1020, job.familyId, job.id, job.name, job.templateid, job.targetid, null, null, IModule.EventMessage.GetMessage(1020, job), null, null);
+            IModule.Logger.Write(sender, IModule.EventLevel.Warning, 1020, job.familyId, job.id, job.name, job.templateid, job.targetid, null, null, IModule.EventMessage.GetMessage(1020, job), null, null);
 
             spooler.DeleteJob(job);
 
@@ -163,7 +163,7 @@ namespace belnoria.LV
             if (job.name.StartsWith("バックアップ"))
                 BackupStatusOutput.Retry((IModule.HostInfo)job.context.Get2("host"));
             spooler.EndJob(job);
-            IModule.Logger.Write(sender, IModule.EventLevel.Warning, (uint)1020, job.familyId, job.id, job.name, job.templateid, job.targetid, null, null, IModule.EventMessage.GetMessage(1020, job), null, null); 
+            IModule.Logger.Write(sender, IModule.EventLevel.Warning, 1020, job.familyId, job.id, job.name, job.templateid, job.targetid, null, null, IModule.EventMessage.GetMessage(1020, job), null, null); 
             o.Status = IModule.JobOperator.STATUSCODE.WAIT;
         }
 
@@ -174,7 +174,7 @@ namespace belnoria.LV
 
             IModule.MyConsole.WriteLine("op[{0}]: Done job[{1}][{2}]", o.opId, job.familyId, job.id);
 
-            IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)1010,
+            IModule.Logger.Write(sender, IModule.EventLevel.Info, 1010,
                 job.familyId, job.id, job.name, job.templateid, job.targetid, null, null, IModule.EventMessage.GetMessage(1010, job), null, null);
 
             if (family.EndJob(job.familyId))
@@ -227,10 +227,10 @@ namespace belnoria.LV
 
                     IModule.FileMediator.Instance.Remove(job.familyId);
 
-                    IModule.Logger.Write(sender, el, (uint)1012,
+                    IModule.Logger.Write(sender, el, 1012,
                         job.familyId, null, job.name, job.templateid, job.targetid, strcnt, strtmp, IModule.EventMessage.GetMessage(1012, job), null, null);
                 }
-                IModule.Logger.Write(sender, IModule.EventLevel.Info, (uint)1011,
+                IModule.Logger.Write(sender, IModule.EventLevel.Info, 1011,
                 job.familyId, null, job.name, job.templateid, job.targetid, str, null, IModule.EventMessage.GetMessage(1011, job), null, null);
 
                 family.Remove(job.familyId);

@@ -20,8 +20,7 @@ namespace belnoria.LV
 
 		public ScheduleReader()
 		{
-			string execpath = StaticStrings.ExecPath;
-			xmlpath = Path.Combine(execpath, xmlfile);
+			xmlpath = Path.Combine(StaticStrings.ExecPath, xmlfile);
 		}
 
 		public ScheduleReader(UNIT colony)

@@ -35,8 +35,7 @@ namespace belnoria.LV {
 		}
 
 		public bool Init(){
-			string DBPath = StaticStrings.ExecPath;
-			xmlpath = Path.Combine(DBPath, xmlfile);
+			xmlpath = Path.Combine(StaticStrings.ExecPath, xmlfile);
 			if (filetime != File.GetLastWriteTime(xmlpath)) {
 				filetime = File.GetLastWriteTime(xmlpath);
 				try	{

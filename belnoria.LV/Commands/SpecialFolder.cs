@@ -127,7 +127,6 @@ namespace belnoria.LV.Commands
 					m = new Management(state.host, WMINamespace.Default);
 					//						 ProfileListのSIDを取得
 					string[] subkeys = m.RegEnumKey(HKEY.HKEY_LOCAL_MACHINE, @"Software\Microsoft\Windows NT\CurrentVersion\ProfileList");
-					Management m2 = new Management(state.host);
 					foreach (string SID in subkeys)
 					{
 
