@@ -207,7 +207,7 @@ namespace IModule
                         try
                         {
                             MyConsole.WriteLine2("op[" + opId + "]: エラー処理始め ");
-                            Logger.Write(comm, EventLevel.Error, 2000,
+                            Logger.Write(comm, EventLevel.Error, (uint)ComponentId.CommandMessage,
                                 jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
                                 e.Message, e.details, EventMessage.GetMessage(e.messageId, comm), null, e.invisible);
 
@@ -282,7 +282,7 @@ namespace IModule
                                                 HibernateJob.Add(workjob.targetid, workjob.templateid, workjob.familyId);
 
                                                 MyConsole.WriteLine("再スケジュール " + ts.ToString() + "後に実行");
-                                                Logger.Write(this, EventLevel.Warning, 1300,
+                                                Logger.Write(this, EventLevel.Warning, (uint)ComponentId.Operator,
                                                     jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
                                                     EventMessage.GetMessage(200, this), ts.ToString(),
                                                     null, null, null, null);
@@ -292,7 +292,7 @@ namespace IModule
                                         {
                                             hib = false;
                                             MyConsole.WriteLine("再スケジュールしない");
-                                            Logger.Write(this, EventLevel.Warning, 1300,
+                                            Logger.Write(this, EventLevel.Warning, (uint)ComponentId.Operator,
                                                 jobitem.familyId, jobitem.id, jobitem.name, jobitem.templateid, jobitem.targetid,
                                                 EventMessage.GetMessage(210, this),
                                                 null, null, null, null);

@@ -68,7 +68,7 @@ namespace IModule
             }
             catch (Exception ex)
             {
-                Logger.Write(this, EventLevel.Error, 1100,
+                Logger.Write(this, EventLevel.Error, (uint)ComponentId.ScheduleRegistrant,
                     null, null, null, null, null,
                     ex.Message,
                     ex.StackTrace,
@@ -215,7 +215,7 @@ namespace IModule
                             catch (Exception ex)
                             {
                                 // ハイバーネートファイルが壊れていたら読み飛ばす。
-                                Logger.Write(this, EventLevel.Error, 1100,
+                                Logger.Write(this, EventLevel.Error, (uint)ComponentId.ScheduleRegistrant,
                                     null, null, null, null, null,
                                     ex.Message,
                                     ex.StackTrace,
