@@ -55,11 +55,13 @@ namespace belnoria.LV {
 					Group grp = new Group();
 					grp.name = g.NAME;
 					grp.id = int.Parse(g.id);
-					foreach(REF r in g.REF){
-						if (r.node == "USER") {
-							grp.children.Add(int.Parse(r.id));
-						}else if(r.node == "GROUP"){
-							grp.childgroup.Add(int.Parse(r.id));
+					if (g.REF != null) {
+						foreach(REF r in g.REF){
+							if (r.node == "USER") {
+								grp.children.Add(int.Parse(r.id));
+							}else if(r.node == "GROUP"){
+								grp.childgroup.Add(int.Parse(r.id));
+							}
 						}
 					}
 					groups.Add(grp.id, grp);

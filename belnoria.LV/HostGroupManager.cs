@@ -48,18 +48,16 @@ namespace belnoria.LV
 			if (unit.HOSTGROUP != null) {
 				foreach (UNITHOSTGROUP hostgroup in unit.HOSTGROUP) {
 					int id = int.Parse(hostgroup.id);
+					GroupInfo ginfo = new GroupInfo();
 					if (hostgroup.REF != null) {
-						GroupInfo ginfo = new GroupInfo();
-
 						foreach (REF ref1 in hostgroup.REF) {
 							if (ref1.node == "HOST")
 								ginfo.hosts.Add(int.Parse(ref1.id));
 							else if (ref1.node == "HOSTGROUP")
 								ginfo.groups.Add(int.Parse(ref1.id));
 						}
-
-						groups.Add(id,ginfo);
 					}
+					groups.Add(id,ginfo);
 				}
 			}
 			if (unit.UNIT1 != null) {

@@ -64,6 +64,7 @@ namespace belnoria.LV {
 						}
 					}
 				}catch{
+					filetime = DateTime.MinValue;
 					return false;
 				}
 			}

@@ -133,7 +133,7 @@ namespace belnoria.LV
 							Logger.Write(this, EventLevel.Info, 1000u, args);
 						}
 						processed.Add(shareName);
-						if (num == 1u)
+						if (num != 0u)
 						{
 							this.shareList[current].DeleteShares.Add(shareName);
 						}

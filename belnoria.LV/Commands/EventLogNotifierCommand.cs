@@ -88,7 +88,7 @@ namespace belnoria.LV.Commands
 							}
 						}while(repeat > 0);
 						if(fl){
-							fe = new Exception();
+							fe = new Exception(fe.Message, fe);
 							throw fe;
 						}
 					}

@@ -361,18 +361,21 @@ namespace belnoria.LV.Commands
                 psInfo.UseShellExecute = false;
                 psInfo.RedirectStandardError = true;
 
-                System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psInfo);
-                proc.StandardError.ReadToEnd();
-                bool ret = proc.WaitForExit(5 * 1000);
-                if (!ret)
+                using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(psInfo))
                 {
-                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(549, IModule.EventLevel.Error));
-                    continue;
-                }
-                if (proc.ExitCode != 0)
-                {
-                    OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(550, IModule.EventLevel.Error));
-                    continue;
+                    proc.StandardError.ReadToEnd();
+                    bool ret = proc.WaitForExit(5 * 1000);
+                    if (!ret)
+                    {
+                        proc.Kill();
+                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(549, IModule.EventLevel.Error));
+                        continue;
+                    }
+                    if (proc.ExitCode != 0)
+                    {
+                        OnRaiseEvent(new IModule.JobCommandEvents.JobCommandProgressEventArgs(550, IModule.EventLevel.Error));
+                        continue;
+                    }
                 }
                 state.HardinkCount++;
             }

@@ -106,7 +106,7 @@ namespace belnoria.LV.Commands
 					{
 						foreach (var file in folders)
 						{
-							list.Add(path.Replace("%", "").Replace(spath, file));
+							list.Add(path.Replace("%" + spath + "%", file));
 						}
 					}
 				}
@@ -152,7 +152,7 @@ namespace belnoria.LV.Commands
 						MyConsole.WriteLine(value);
 						if (!string.IsNullOrEmpty(value))
 						{
-							list.Add(path.Replace("%", "").Replace(spath, value));
+							list.Add(path.Replace("%" + spath + "%", value));
 						}
 						if (isUnloadCloseExpected)
 							RegistryLock.UnLoad(state.host, SID);

@@ -15,8 +15,10 @@ namespace PBACK.Tests
   <USER id='u1' uid='admin' passwd='cGFzcw==' />
   <HOST id='1'><NAME>pc01</NAME><ADMINISTRATOR node='USER' id='u1' /></HOST>
   <HOST id='2'><NAME>pc02</NAME><ADMINISTRATOR node='USER' id='nobody' /></HOST>
-  <HOSTGROUP id='10'><REF node='HOST' id='1' /><REF node='HOSTGROUP' id='11' /></HOSTGROUP>
-  <GROUP id='20'><NAME>all</NAME><REF node='USER' id='5' /><REF node='GROUP' id='21' /></GROUP>
+  <HOSTGROUP id='10'><REF node='HOST' id='1' /><REF node='HOSTGROUP' id='11' /><REF node='HOSTGROUP' id='12' /></HOSTGROUP>
+  <HOSTGROUP id='12' />
+  <GROUP id='20'><NAME>all</NAME><REF node='USER' id='5' /><REF node='GROUP' id='21' /><REF node='GROUP' id='22' /></GROUP>
+  <GROUP id='22'><NAME>empty</NAME></GROUP>
   <TEMPLATE id='100' name='バックアップ'>
     <TARGET node='HOST' id='1' />
     <TARGET node='HOSTGROUP' id='10' />
@@ -109,8 +111,35 @@ namespace PBACK.Tests
         public void GroupsIncludeTheirNestedGroups()
         {
             UNIT colony = Load();
+            // 12 and 22 are empty groups nested in 10 and 20
             Assert.Equal(new[] { 1, 3 }, new HostGroupManager(colony).GetGroupHost(10).OrderBy(i => i));
             Assert.Equal(new[] { 5, 6 }, new GroupManager(colony).GetGroupHost(20).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void ServerSettingsAreReadAgainAfterAFailedRead()
+        {
+            string file = Path.Combine(StaticStrings.ExecPath, "colony.xml");
+            try
+            {
+                // read while it is being written
+                DateTime written = new DateTime(2026, 12, 10, 9, 0, 0);
+                File.WriteAllText(file, "<UNIT><SERVER><OPERATOR>3</OPERATOR><JOB");
+                File.SetLastWriteTime(file, written);
+                ServerSetting setting = new ServerSetting();
+                Assert.False(setting.Init());
+
+                // the rest is written within the same file time
+                File.WriteAllText(file, "<UNIT><SERVER><OPERATOR>3</OPERATOR><JOBNUM>4</JOBNUM></SERVER></UNIT>");
+                File.SetLastWriteTime(file, written);
+                Assert.True(setting.Init());
+                Assert.Equal(3, setting.GetOperatorNumber());
+                Assert.Equal(4, setting.GetJobNumber());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
