@@ -8,6 +8,7 @@ namespace IModule {
             byte[] objectSid = null;
 
             DirectoryEntry entry = null;
+            System.DirectoryServices.DirectorySearcher searcher = null;
             System.Text.StringBuilder lDAPConnection = new System.Text.StringBuilder();
             try {
                 //LDAPサーバ名
@@ -20,7 +21,7 @@ namespace IModule {
                 }
 
                 entry = new System.DirectoryServices.DirectoryEntry(lDAPConnection.ToString(), account, password, AuthenticationTypes.ServerBind);
-                System.DirectoryServices.DirectorySearcher searcher = new System.DirectoryServices.DirectorySearcher(entry);
+                searcher = new System.DirectoryServices.DirectorySearcher(entry);
                 System.DirectoryServices.SearchResult result;
 
                 //利用者名をキーワードにLDAP検索
@@ -51,6 +52,7 @@ namespace IModule {
                     args);
             }
             finally {
+                if (searcher != null) { searcher.Dispose(); }
                 if (entry != null) { entry.Close(); }
             }
 

@@ -81,7 +81,7 @@ namespace IModule {
 		public const string file_job_finish		= "job_finish.xml";
 
 		public static string belnoria = "so-ten";
-		public static readonly string ExecPath = new System.IO.FileInfo(Environment.CommandLine.Replace("\"", "")).DirectoryName;
+		public static readonly string ExecPath = new System.IO.FileInfo(Environment.GetCommandLineArgs()[0]).DirectoryName;
 		public static string Attachment = "Attachment";
 		public static string Attachments = "Attachments";
 		public static string EventTerm = "EventTerm";

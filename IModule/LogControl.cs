@@ -89,6 +89,7 @@ namespace IModule
                 return true;
 
             EventInfo key = new EventInfo(sourceName, eventId, level);
+            bool result = true;
 
             foreach (EventLogSetting item in eventlist[Level]) {
                 foreach (EventInfo ei in item.list) {
@@ -97,10 +98,10 @@ namespace IModule
                         else return false;
                     }
                 }
-                if (item.allow) return false;
-                else return true;
+                if (item.allow) result = false;
+                else result = true;
             }
-            return true;
+            return result;
         }
     }
 }

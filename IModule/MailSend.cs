@@ -26,10 +26,12 @@ namespace IModule
 		public static void Init(MailSettings ms) {
 			if (instance == null) {
 	            lock (syncRoot) {
-	                instance = new System.Net.Mail.SmtpClient(ms.Host,ms.Port);
-					instance.Timeout=ms.Timeout;
-					instance.EnableSsl=ms.EnableSSL;
-					instance.Credentials=new System.Net.NetworkCredential(ms.Username,ms.DecryptPass);
+					if (instance == null) {
+						instance = new System.Net.Mail.SmtpClient(ms.Host,ms.Port);
+						instance.Timeout=ms.Timeout;
+						instance.EnableSsl=ms.EnableSSL;
+						instance.Credentials=new System.Net.NetworkCredential(ms.Username,ms.DecryptPass);
+					}
 	            }
 			}
 		}

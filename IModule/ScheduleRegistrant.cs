@@ -143,14 +143,14 @@ namespace IModule
         public JobQueueItem CreateJob(int templateid, int targetid)
         {
             IModule.HostInfo hostInfo = hostManager.newHostInfo(targetid);
-            System.Threading.Interlocked.Increment(ref jobid);
-            return jobFactory.GetJob(templateid, hostInfo, jobid);
+            int id = System.Threading.Interlocked.Increment(ref jobid);
+            return jobFactory.GetJob(templateid, hostInfo, id);
         }
 
         public static JobQueueItem Create()
         {
-            System.Threading.Interlocked.Increment(ref jobid);
-            return new JobQueueItem(jobid);
+            int id = System.Threading.Interlocked.Increment(ref jobid);
+            return new JobQueueItem(id);
         }
 
         /// <summary>
@@ -286,9 +286,8 @@ namespace IModule
             }
             if (targethostids.Length == 0 && targetgroupids.Length == 0)
             {
-                System.Threading.Interlocked.Increment(ref jobid);
-                item.id = jobid;
-                item.familyId = jobid;
+                item.id = System.Threading.Interlocked.Increment(ref jobid);
+                item.familyId = item.id;
                 PutPrevTime(item, -1);
                 list.Add(item);
             }
@@ -301,9 +300,8 @@ namespace IModule
             HostInfo host = hostManager.newHostInfo(targetid);
             if (host != null)
             {
-                System.Threading.Interlocked.Increment(ref jobid);
-                job.id = jobid;
-                job.familyId = jobid;
+                job.id = System.Threading.Interlocked.Increment(ref jobid);
+                job.familyId = job.id;
                 job.targetid = host.id;
                 job.context.Put("host", host);
                 job.context.Put("TargetId", job.targetid);

@@ -186,6 +186,10 @@ namespace IModule
 
                     //1日進める
                     d = d.AddDays(1);
+                    if (hour == -1) //時間の指定がなければ
+                        d = d.AddHours(-d.Hour);
+                    if (minute == -1) //分の指定がなければ
+                        d = d.AddMinutes(-d.Minute);
                 }
             }
 	        catch

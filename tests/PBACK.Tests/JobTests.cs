@@ -270,6 +270,14 @@ namespace PBACK.Tests
       <CLASS name=''><EVENT id='' level='Error'/></CLASS>
     </OUTPUT>
   </LOGLEVEL>
+  <LOGLEVEL level='Quiet'>
+    <OUTPUT type='deny' order='1'>
+      <CLASS name='belnoria.LV.Commands.DummyCommand'><EVENT id='' level='Info'/></CLASS>
+    </OUTPUT>
+    <OUTPUT type='deny' order='2'>
+      <CLASS name='IModule.JobOperator'><EVENT id='1001' level='Info'/></CLASS>
+    </OUTPUT>
+  </LOGLEVEL>
 </LOGSETTINGS>");
             try
             {
@@ -281,6 +289,11 @@ namespace PBACK.Tests
                 Assert.True(LogControl.Initialize("ErrorsOnly"));
                 Assert.True(LogControl.Judge("IModule.JobOperator", 1310, EventLevel.Error));
                 Assert.False(LogControl.Judge("IModule.JobOperator", 1001, EventLevel.Info));
+
+                // every block is looked at in turn
+                Assert.True(LogControl.Initialize("Quiet"));
+                Assert.False(LogControl.Judge("IModule.JobOperator", 1001, EventLevel.Info));
+                Assert.True(LogControl.Judge("IModule.JobOperator", 1310, EventLevel.Error));
             }
             finally
             {

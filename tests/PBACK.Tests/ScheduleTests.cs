@@ -22,6 +22,15 @@ namespace PBACK.Tests
         }
 
         [Fact]
+        public void WeekdayIsFoundFromTheStartOfItsDay()
+        {
+            // 2026-12-09 is a Wednesday (3)
+            ScheduleTime t = new ScheduleTime(-1, -1, -1, 3, -1, -1);
+            Assert.True(t.isTrue(new DateTime(2026, 12, 8, 23, 0, 0), new DateTime(2026, 12, 9, 1, 0, 0)));
+            Assert.Equal(new DateTime(2026, 12, 9, 0, 0, 0), t.generatedTime);
+        }
+
+        [Fact]
         public void LatestTimeOfAnHourWithAnyMinuteIsFoundBackwards()
         {
             ScheduleTime t = new ScheduleTime(-1, -1, -1, -1, 10, -1);

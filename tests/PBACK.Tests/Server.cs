@@ -25,9 +25,9 @@ namespace PBACK.Tests
             File.WriteAllText(Path.Combine(Dir, "colony.xml"), colony);
         }
 
-        public void Start()
+        public void Start(string arguments = "")
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Dir, "PBACKConsole.exe") + "\"");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Dir, "PBACKConsole.exe") + "\" " + arguments);
             psi.WorkingDirectory = Dir;
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;

@@ -116,7 +116,8 @@ namespace PBACK.Tests
                 running.Save(Path.Combine(folder, "job_progress.xml"));
                 File.WriteAllText(Path.Combine(folder, "dummy", "DummyCommand.xml"), "<State><test>10</test></State>");
 
-                server.Start();
+                // an argument with a path does not move the folder of the program
+                server.Start(Path.Combine(server.Dir, "colony.xml"));
                 server.WaitFor(@"Active Job\[77\]\[77\]", 30);
                 server.WaitFor(@"Active Job\[78\]\[78\]", 30);
                 server.WaitFor(@"Resumed dummy - dummyコマンド", 30);
