@@ -17,6 +17,7 @@ namespace IModule
          */
 
         const int NoCategory = 0;
+        static readonly object sourceLock = new object();   // ソースの確認と作成を同時に行わない
 
         public static void Write2(object source, EventLevel level, short category, string format, params object[] args) {
 
@@ -29,16 +30,18 @@ namespace IModule
             else
                 name = source.GetType().ToString();
 
-            if (!EventLog.SourceExists(name)) {
-                EventLog.CreateEventSource(name, StaticStrings.belnoria);
+            lock (sourceLock) {
+                if (!EventLog.SourceExists(name)) {
+                    EventLog.CreateEventSource(name, StaticStrings.belnoria);
 
-                EventLog el = new EventLog(StaticStrings.belnoria);
-                try {
-                    el.MaximumKilobytes = 512000;
+                    EventLog el = new EventLog(StaticStrings.belnoria);
+                    try {
+                        el.MaximumKilobytes = 512000;
 
-                    el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                        el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                    }
+                    catch (NotSupportedException) { } // Monoのイベントログにはサイズの設定がない
                 }
-                catch (NotSupportedException) { } // Monoのイベントログにはサイズの設定がない
             }
 
             string msg = String.Format(format, args);
@@ -75,22 +78,24 @@ namespace IModule
                 return;
             }
 
-            if (!EventLog.SourceExists(name)) {
-                EventSourceCreationData s = new EventSourceCreationData(name, StaticStrings.belnoria);
-                string dllfile = System.IO.Path.Combine(StaticStrings.ExecPath, "PBACKLogMessage.dll");
-                s.MessageResourceFile = dllfile;
-                s.CategoryResourceFile = dllfile;
-                s.CategoryCount = 2;
-                EventLog.CreateEventSource(s);
+            lock (sourceLock) {
+                if (!EventLog.SourceExists(name)) {
+                    EventSourceCreationData s = new EventSourceCreationData(name, StaticStrings.belnoria);
+                    string dllfile = System.IO.Path.Combine(StaticStrings.ExecPath, "PBACKLogMessage.dll");
+                    s.MessageResourceFile = dllfile;
+                    s.CategoryResourceFile = dllfile;
+                    s.CategoryCount = 2;
+                    EventLog.CreateEventSource(s);
 
 
-                EventLog el = new EventLog(StaticStrings.belnoria);
-                try {
-                    el.MaximumKilobytes = 512000;
+                    EventLog el = new EventLog(StaticStrings.belnoria);
+                    try {
+                        el.MaximumKilobytes = 512000;
 
-                    el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                        el.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded, 14);
+                    }
+                    catch (NotSupportedException) { } // Monoのイベントログにはサイズの設定がない
                 }
-                catch (NotSupportedException) { } // Monoのイベントログにはサイズの設定がない
             }
 
             EventInstance ev = new EventInstance((long)EventId(level, eventId), NoCategory, (EventLogEntryType)level);
